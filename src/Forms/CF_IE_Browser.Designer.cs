@@ -1,0 +1,46 @@
+namespace PoliteMangadexDL.Forms
+{
+  partial class CF_IE_Browser
+  {
+    /// <summary>
+    /// Required designer variable.
+    /// </summary>
+    private System.ComponentModel.IContainer components = null;
+
+    /// <summary>
+    /// Clean up any resources being used.
+    /// </summary>
+    /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+    protected override void Dispose( bool disposing )
+    {
+      if ( disposing && ( components != null ) )
+      {
+        components.Dispose();
+      }
+      base.Dispose( disposing );
+    }
+
+    #region Windows Form Designer generated code
+
+    /// <summary>
+    /// Required method for Designer support - do not modify
+    /// the contents of this method with the code editor.
+    /// </summary>
+    private void InitializeComponent()
+    {
+      this.SuspendLayout();
+      // 
+      // CF_IE_Browser
+      // 
+      this.AutoScaleDimensions = new System.Drawing.SizeF( 11F, 24F );
+      this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+      this.ClientSize = new System.Drawing.Size( 1185, 1163 );
+      this.Name = "CF_IE_Browser";
+      this.Text = "CloudFlare Browser";
+      this.ResumeLayout( false );
+
+    }
+
+    #endregion
+  }
+}

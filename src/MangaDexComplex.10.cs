@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace PoliteMangadexDL;
+
+public partial class MangaDexComplex : SiteComplex
+{
+private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
+{
+	if (_cancel)
+	{
+		return;
+	}
+	HttpQueue.GetResult getResult = (HttpQueue.GetResult)result0;
+	HttpQueue.GetRequest request = (HttpQueue.GetRequest)getResult.request;
+	GetChapterPagesState getChapterPagesState = (GetChapterPagesState)request.userData;
+	dynamic obj;
+	try
+	{
+		obj = JsonConvert.DeserializeObject(getResult.page, jsonSettings);
+	}
+	catch (Exception)
+	{
+		Log.Append(RTLog.ELevel.e2, "Couldn't parse @home server URL for {0}", request.progressText);
+		return;
+	}
+	dynamic val = obj;
+	// A null parse result or any result other than "ok" is treated as transient and reported
+	// RETRY.
+	if ((val != null ? val.result : null) != "ok")
+	{
+		Log.Append(RTLog.ELevel.e2, "Failure getting {0}", request.progressText);
+		SiteComplex.GetChapterImage_cb userCb = getChapterPagesState.userCb;
+		if (userCb != null)
+		{
+			userCb.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		return;
+	}
+	dynamic val2 = obj;
+	if ((val2 != null ? val2.baseUrl : null) == null)
+	{
+		Log.Append(RTLog.ELevel.e2, "Returned base URL for {0} not present? {1}", request.progressText, getResult.page);
+		SiteComplex.GetChapterImage_cb userCb2 = getChapterPagesState.userCb;
+		if (userCb2 != null)
+		{
+			userCb2.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		return;
+	}
+	string baseUrl = (string)obj.baseUrl;
+	dynamic val3 = obj.chapter;
+	if (val3 == null)
+	{
+		Log.Append(RTLog.ELevel.e2, "Chapter info for {0} not present? {1}", request.progressText, getResult.page);
+		SiteComplex.GetChapterImage_cb userCb3 = getChapterPagesState.userCb;
+		if (userCb3 != null)
+		{
+			userCb3.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		return;
+	}
+	string hash = (string)obj.chapter.hash;
+	// A reply with no hash counts as a fake chapter: it is reported DELETED and the group's fake
+	// count grows.
+	if (string.IsNullOrWhiteSpace(hash))
+	{
+		Log.Append(RTLog.ELevel.e2, "No hash for {0} - marking fake chapter as deleted", request.progressText);
+		SiteComplex.GetChapterImage_cb userCb4 = getChapterPagesState.userCb;
+		if (userCb4 != null)
+		{
+			userCb4.Invoke(SiteComplex.eChapterImageCbStatus.DELETED, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		if (getChapterPagesState.group != null)
+		{
+			FakeGroupIncrement(getChapterPagesState.group);
+		}
+		return;
+	}
+	dynamic val5 = obj.chapter.data;
+	if (val5 == null)
+	{
+		Log.Append(RTLog.ELevel.e2, "Chapter pages for {0} not present? {1}", request.progressText, getResult.page);
+		SiteComplex.GetChapterImage_cb userCb5 = getChapterPagesState.userCb;
+		if (userCb5 != null)
+		{
+			userCb5.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		return;
+	}
+	// A present but empty page list is reported as NO_PAGES, not RETRY.
+	if (!GetJsonContainerHasItems(val5))
+	{
+		Log.Append(RTLog.ELevel.e2, "{0} has no pages", request.progressText);
+		SiteComplex.GetChapterImage_cb userCb6 = getChapterPagesState.userCb;
+		if (userCb6 != null)
+		{
+			userCb6.Invoke(SiteComplex.eChapterImageCbStatus.NO_PAGES, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
+		}
+		return;
+	}
+	Database.Group group;
+	// A chapter with a hash and pages is real, so the group's fake counter is cleared and saved.
+	if (Global.db != null && (group = getChapterPagesState.group) != null && group.fakeCnt > 0)
+	{
+		getChapterPagesState.group.fakeCnt = 0;
+		Global.db.SaveGroup(getChapterPagesState.group);
+	}
+	List<string> list = new List<string>();
+	try
+	{
+		// Without settings nothing is added here, so the fallback below then takes every file.
+		foreach (string fn in val5)
+		{
+			if (Global.settings != null)
+			{
+				if (!Global.settings.skipGifs || !fn.ToLower().EndsWith(".gif"))
+				{
+					list.Add(GetPageImageUrl(baseUrl, hash, fn));
+				}
+			}
+		}
+		// When GIFs are skipped and every page is a GIF, keep all pages anyway rather than leave
+		// the chapter empty.
+		if (list.Count == 0)
+		{
+			foreach (string fn2 in val5)
+			{
+				list.Add(GetPageImageUrl(baseUrl, hash, fn2));
+			}
+		}
+	}
+	catch (Exception)
+	{
+		Log.Append(RTLog.ELevel.e2, "No images for {0}", request.progressText);
+	}
+	getChapterPagesState.urls = list.ToArray();
+	// Runs after urls is filled and before urlIdx is reset, so the first request uses the adjusted
+	// list.
+	_fixBadPageUrlServers(getChapterPagesState);
+	getChapterPagesState.urlIdx = 0;
+	HttpQueue.GetBinaryRequest getBinaryRequest = new HttpQueue.GetBinaryRequest
+	{
+		type = HttpQueue.eType.getBinary,
+		reportResult = true,
+		url = getChapterPagesState.urls[getChapterPagesState.urlIdx++],
+		priority = 1,
+		maximum = getChapterPagesState.urls.Length,
+		value = getChapterPagesState.urlIdx,
+		progressText = request.progressText,
+		callback = _GetChapterPage_cb,
+		userData = getChapterPagesState
+	};
+	NameFormatter.ValuesDict format = getChapterPagesState.format;
+	if (format != null)
+	{
+		// The file extension comes from the first page's URL.
+		format[NameFormatter.eVariable.extension] = Path.GetExtension(getBinaryRequest.url);
+	}
+	NameFormatter.ValuesDict format2 = getChapterPagesState.format;
+	if (format2 != null)
+	{
+		format2[NameFormatter.eVariable.page] = getChapterPagesState.urlIdx.ToString();
+	}
+	// Cancel is checked again because it may have been set while this reply was being processed.
+	if (!_cancel)
+	{
+		_httpQueue.NewRequest(getBinaryRequest);
+	}
+}
+}

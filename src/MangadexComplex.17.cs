@@ -1,0 +1,7 @@
+namespace PoliteMangadexDL
+{
+	// Defines stuff peculiar to Mangadex
+	public partial class MangaDexComplex : SiteComplex
+	{
+	}
+}
