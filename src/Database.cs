@@ -1,4 +1,3 @@
-using CurlThin;
 using Microsoft.Data.Sqlite;
 using System;
 using System.Collections.Generic;

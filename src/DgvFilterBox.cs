@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
-using UIElements;
+using PoliteMangadexDL.UIElements;
 
 using static PoliteMangadexDL.Forms.MainForm;
 

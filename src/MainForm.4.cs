@@ -12,7 +12,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using ColorPickerCombo;
 
-namespace PoliteMangadexDL
+namespace PoliteMangadexDL.Forms
 {
 	public partial class MainForm : Form
 	{
@@ -21,7 +21,7 @@ namespace PoliteMangadexDL
 		private void _seriesCover_cb(object sender, SiteComplex.CoverUpdateEventArgs e)
 		{
 			Database.Series	series = e.series;
-			byte[]			image = e.image;
+			byte[]			image = e.stream?.ToArray();
 
 			if (Global.settings.limitCovers)
 			{
@@ -38,11 +38,11 @@ namespace PoliteMangadexDL
 					if (bm.Height > Global.settings.limitCoversSize || bm.Width > Global.settings.limitCoversSize)
 						image = ResizeImageToBytes(bm, Global.settings.limitCoversSize);
 
-					Log.Append(RTLog.eLevel.NORMAL, $"Got new cover image for {series.name}");
+					Log.Append(RTLog.ELevel.NORMAL, $"Got new cover image for {series.name}");
 				}
 				catch
 				{
-					Log.Append(RTLog.eLevel.ERROR, "  Series '{0}' cover invalid, ignoring", series.name);
+					Log.Append(RTLog.ELevel.ERROR, "  Series '{0}' cover invalid, ignoring", series.name);
 					series.imageId		= "";
 					series.fixedImage	= false;
 					image = null;
@@ -104,9 +104,9 @@ namespace PoliteMangadexDL
 					dict[NameFormatter.eVariable.series]  = series.showName;
 					dict[NameFormatter.eVariable.volume] = chapter.volume;
 					dict[NameFormatter.eVariable.chapter] = chapter.chapter;
-					if (series.h) dict[NameFormatter.eVariable.h] = "H";
+					if (series.h) dict[NameFormatter.eVariable.HSeries] = "H";
 
-					Log.Append(RTLog.eLevel.WARNING, "Chapter '{0}' gone, removing", Global.progressFormatter.Format(dict, null));
+					Log.Append(RTLog.ELevel.WARNING, "Chapter '{0}' gone, removing", Global.progressFormatter.Format(dict, null));
 					Global.db.DeleteChapter(chapterId);
 				}
 			}
@@ -140,47 +140,30 @@ namespace PoliteMangadexDL
 
 		private void unfavoriteSeriesInfoToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			// The counter, not a bool, lets nested handlers suppress series-change events and only
-			// re-enable them once the outermost one finishes.
-			_seriesChangeIgnore ++;
-			foreach (DataGridViewRow r in dgvSeries.SelectedRows)
+			// The row stays in the table; the view's filter hides it unless unfavorited series are
+			// shown.
+			foreach (Database.Series series in _selectedSeries())
 			{
-				Database.Series	series = (Database.Series)r.Cells[colSeriesData.Index].Value;
 				series.favorite = false;
 				Global.db.SaveSeries(series);
-
-				if (_showUnfavorite == true)
-				{
-					r.Cells[colSeriesFavorite.Index].Value = false;
-					_seriesRowUpdateColor(r, series);
-				}
-				else
-				{
-					// The row is removed while looping over SelectedRows. This relies on the
-					// selected-rows collection being a copy.
-					dgvSeries.Rows.Remove(r);
-					seriesRowMap.Remove(series.id);
-				}
+				UpdateSeriesGrid(series);
 
 				_mangadex.UnfollowSeries(series);
 			}
-			_seriesChangeIgnore --;
+			dgvSeries.Refresh();
 		}
 
 		private void favoriteSeriesInfoToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			_seriesChangeIgnore ++;
-			foreach (DataGridViewRow r in dgvSeries.SelectedRows)
+			foreach (Database.Series series in _selectedSeries())
 			{
-				Database.Series	series = (Database.Series)r.Cells[colSeriesData.Index].Value;
 				series.favorite = true;
-				r.Cells[colSeriesFavorite.Index].Value = true;
-				_seriesRowUpdateColor(r, series);
+				UpdateSeriesGrid(series);
 				Global.db.SaveSeries(series);
 
 				_mangadex.FollowSeries(series);
 			}
-			_seriesChangeIgnore --;
+			dgvSeries.Refresh();
 		}
 
 		private void unfavoriteDeleteSeriesInfoToolStripMenuItem_Click(object sender, EventArgs e)
@@ -201,10 +184,8 @@ namespace PoliteMangadexDL
 			if (f.ShowDialog() != DialogResult.OK)
 				return;
 
-			_seriesChangeIgnore ++;
-			foreach (DataGridViewRow r in dgvSeries.SelectedRows)
+			foreach (Database.Series series in _selectedSeries())
 			{
-				Database.Series		series = (Database.Series)r.Cells[colSeriesData.Index].Value;
 				_mangadex.UnfollowSeries(series);
 
 				// DeleteSeries returns the ids of the removed chapters so they can also be dropped
@@ -212,11 +193,20 @@ namespace PoliteMangadexDL
 				var		chapterIds = Global.db.DeleteSeries(series.id);
 				_dlQueue.ClearChapters(chapterIds);
 
-				dgvSeries.Rows.Remove(r);
-				seriesRowMap.Remove(series.id);
+				if (_dtSeries.Rows.Find(series.id) is DataRow row)
+					_dtSeries.Rows.Remove(row);
 			}
+		}
 
-			_seriesChangeIgnore --;
+		// The Series objects of the selected rows, gathered first because changing a row can
+		// drop it from the filtered view.
+		private List<Database.Series> _selectedSeries()
+		{
+			List<Database.Series>	list = new List<Database.Series>();
+			foreach (DataGridViewRow r in dgvSeries.SelectedRows)
+				if (r.DataBoundItem is DataRowView drv && drv[dtSeriesSeries.Ordinal] is Database.Series series)
+					list.Add(series);
+			return list;
 		}
 
 		private void menuSeriesCopyName_Click(object sender, EventArgs e)
@@ -257,10 +247,9 @@ namespace PoliteMangadexDL
 
 					if (!notFave)
 					{
-						Log.Append(RTLog.eLevel.NORMAL, "Favorited:      {0}", series.showName);
+						Log.Append(RTLog.ELevel.NORMAL, "Favorited:      {0}", series.showName);
 						Global.db.SaveSeries(series);
-						if (seriesRowMap.ContainsKey(series.id))
-							_updateSeriesRow(seriesRowMap[series.id], series);
+						UpdateSeriesGrid(series);
 					}
 				}
 			}
@@ -276,14 +265,13 @@ namespace PoliteMangadexDL
 					if (unfave.favorite)
 					{
 						unfave.favorite = false;
-						Log.Append(RTLog.eLevel.NORMAL, "UN-favorited: {0} {1}", unfave.id, unfave.showName);
-						if (seriesRowMap.ContainsKey(unfave.id))
-							_updateSeriesRow(seriesRowMap[unfave.id], unfave);
+						Log.Append(RTLog.ELevel.NORMAL, "UN-favorited: {0} {1}", unfave.id, unfave.showName);
+						UpdateSeriesGrid(unfave);
 						Global.db.SaveSeries(unfave);
 					}
 				}
 
-				Log.Append(RTLog.eLevel.OK, "Favorite Series Check OK: {0} series", _seriesCount);
+				Log.Append(RTLog.ELevel.OK, "Favorite Series Check OK: {0} series", _seriesCount);
 			}
 		}
 
@@ -323,7 +311,7 @@ namespace PoliteMangadexDL
 			if (f.ShowDialog() != DialogResult.OK)
 				return;
 
-			foreach (var url in f.tbUrls.Text.Split(crlf, StringSplitOptions.RemoveEmptyEntries))
+			foreach (var url in f.tbUrls.Text.Split(Global.clrfChar, StringSplitOptions.RemoveEmptyEntries))
 			{
 				// Links to the .com domain are rewritten to .org before reGeriesId is matched.
 				var	u = url.Trim().Replace(".com/", ".org/");
@@ -340,7 +328,7 @@ namespace PoliteMangadexDL
 			var		match = reSeriesId.Match(url);
 			if (!match.Success)
 			{
-				Log.Append(RTLog.eLevel.ERROR, url + " didn't match 'http(s)://mangadex.org/title/xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx");
+				Log.Append(RTLog.ELevel.ERROR, url + " didn't match 'http(s)://mangadex.org/title/xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx");
 				return;
 			}
 			// Group 2 of reSeriesId holds the series id.
@@ -387,7 +375,10 @@ namespace PoliteMangadexDL
 			// Any id still in this set when the listing ends gets deleted by _recheckChapters_cb.
 			HashSet<string>			chapterIds = new HashSet<string>(chapters.Select(c => c.id));
 			if (chaptersSeries != null  &&  chaptersSeries.id == series.id)
-				dgvChapters.Rows.Clear();
+			{
+				_dtChapters.Rows.Clear();
+				chapterRows.Clear();
+			}
 
 			_mangadex.GetSeriesChapters(series, dlNew, new SiteComplex.NewChapter_cb(_recheckChapters_cb), new recheckChaptersInfo() { chapterIds = chapterIds, dlNew = dlNew });
 		}
@@ -400,8 +391,7 @@ namespace PoliteMangadexDL
 				return;
 			}
 
-			DataGridViewRow		row = dgvSeries.SelectedRows[0];
-			Database.Series		series = (Database.Series)row.Cells[colSeriesData.Index].Value;
+			Database.Series		series = _selectedSeries()[0];
 
 			Forms.SeriesName	f = new Forms.SeriesName(series.showName);
 			ApplyColorsToForm(f);
@@ -425,61 +415,15 @@ namespace PoliteMangadexDL
 			}
 			Global.db.SaveSeries(series);
 
-			_updateSeriesRow(row, series);
+			UpdateSeriesGrid(series);
 			_dlQueue.UpdateSeries(series);
 		}
 
-		private void sbShowUnfavorited_CheckedChanged(object sender, EventArgs e)
+		// Shared by cbShowUnfavorited and cbShowOneshots: the boxes only change the view's base
+		// filter.
+		private void cbShowSeries_CheckedChanged(object sender, EventArgs e)
 		{
-			_showUnfavorite = cbShowUnfavorited.Checked;
-
-			_seriesChangeIgnore ++;
-			var a = Global.PauseDgvUpdates(dgvSeries);
-
-			if (_showUnfavorite)
-			{
-				Log.Append(RTLog.eLevel.NORMAL, "Loading unfavorited series");
-				var		all = Global.db.GetAllSeries();
-				var		unfavorited = all.FindAll(s => s.favorite == false);
-				// New rows are appended after the existing ones, so indexing starts at the old
-				// count.
-				var		r = dgvSeries.Rows.Count;
-				if (unfavorited.Count() > 0)
-				{
-					dgvSeries.Rows.Add(unfavorited.Count());
-					foreach (var series in unfavorited)
-					{
-						var	row = dgvSeries.Rows[r];
-						seriesRowMap[series.id] = row;
-						_updateSeriesRow(row, series);
-						r ++;
-					}
-
-					dgvSeries.Sort(colSeriesName, ListSortDirection.Ascending);
-					Log.Append(RTLog.eLevel.NORMAL, $"  ... loaded {unfavorited.Count} series");
-				}
-			}
-			else
-			{
-				Log.Append(RTLog.eLevel.NORMAL, "Removing unfavorited series");
-				var		unfavRows = new List<int>();
-				for (var r = 0; r < dgvSeries.RowCount; ++r)
-				{
-					var		series = (Database.Series)dgvSeries[colSeriesData.Index, r].Value;
-					if (series.favorite == false)
-						unfavRows.Add(r);
-				}
-
-				// reverse the unfav list so we don't have to worry about indexes changing
-				unfavRows.Reverse();
-				foreach (var i in unfavRows)
-					dgvSeries.Rows.RemoveAt(i);
-
-				Log.Append(RTLog.eLevel.NORMAL, $"  ... removed {unfavRows.Count} series");
-			}
-
-			Global.ResumeDgvUpdates(dgvSeries, a);
-			_seriesChangeIgnore --;
+			seriesFilterBox?.SetDvFilterPfx(_GetSeriesFilterPfx());
 		}
 
 		private void linkLabelFavorites_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -494,7 +438,7 @@ namespace PoliteMangadexDL
 			}
 			catch (Exception x)
 			{
-				Log.Append(RTLog.eLevel.ERROR, "Can't launch browser: {0}", x.Message);
+				Log.Append(RTLog.ELevel.ERROR, "Can't launch browser: {0}", x.Message);
 			}
 		}
 

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using Database;
-using PoliteMangadexDL.Forms;
+using static PoliteMangadexDL.Database;
+using PoliteMangadexDL.UIElements;
 
-namespace PoliteMangadexDL
+namespace PoliteMangadexDL.Forms
 {
   public partial class MainForm : Form
   {
@@ -40,12 +40,6 @@ namespace PoliteMangadexDL
       OptionsAdvanced,
       OptionsColor,
       OptionsNoDb,
-    }
-
-    private class recheckChaptersInfo
-    {
-      public HashSet<string> chapterIds;
-      public bool dlNew;
     }
 
     #region Colors
@@ -209,8 +203,8 @@ namespace PoliteMangadexDL
         col.HeaderCell.Style.BackColor = Global.theme[ eThemeItems.listHeader ].bg;
       }
 
-      GroupsUpdateColors();
-      SeriesUpdateColors();
+      GroupsUpdateThemeColors();
+      SeriesUpdateThemeColors();
       ChaptersUpdateColor();
       _dlQueue.UpdateColors();
     }

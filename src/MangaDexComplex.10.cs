@@ -23,7 +23,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	}
 	catch (Exception)
 	{
-		Log.Append(RTLog.ELevel.e2, "Couldn't parse @home server URL for {0}", request.progressText);
+		Log.Append(RTLog.ELevel.ERROR, "Couldn't parse @home server URL for {0}", request.progressText);
 		return;
 	}
 	dynamic val = obj;
@@ -31,7 +31,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	// RETRY.
 	if ((val != null ? val.result : null) != "ok")
 	{
-		Log.Append(RTLog.ELevel.e2, "Failure getting {0}", request.progressText);
+		Log.Append(RTLog.ELevel.ERROR, "Failure getting {0}", request.progressText);
 		SiteComplex.GetChapterImage_cb userCb = getChapterPagesState.userCb;
 		if (userCb != null)
 		{
@@ -42,7 +42,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	dynamic val2 = obj;
 	if ((val2 != null ? val2.baseUrl : null) == null)
 	{
-		Log.Append(RTLog.ELevel.e2, "Returned base URL for {0} not present? {1}", request.progressText, getResult.page);
+		Log.Append(RTLog.ELevel.ERROR, "Returned base URL for {0} not present? {1}", request.progressText, getResult.page);
 		SiteComplex.GetChapterImage_cb userCb2 = getChapterPagesState.userCb;
 		if (userCb2 != null)
 		{
@@ -54,7 +54,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	dynamic val3 = obj.chapter;
 	if (val3 == null)
 	{
-		Log.Append(RTLog.ELevel.e2, "Chapter info for {0} not present? {1}", request.progressText, getResult.page);
+		Log.Append(RTLog.ELevel.ERROR, "Chapter info for {0} not present? {1}", request.progressText, getResult.page);
 		SiteComplex.GetChapterImage_cb userCb3 = getChapterPagesState.userCb;
 		if (userCb3 != null)
 		{
@@ -67,7 +67,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	// count grows.
 	if (string.IsNullOrWhiteSpace(hash))
 	{
-		Log.Append(RTLog.ELevel.e2, "No hash for {0} - marking fake chapter as deleted", request.progressText);
+		Log.Append(RTLog.ELevel.ERROR, "No hash for {0} - marking fake chapter as deleted", request.progressText);
 		SiteComplex.GetChapterImage_cb userCb4 = getChapterPagesState.userCb;
 		if (userCb4 != null)
 		{
@@ -82,7 +82,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	dynamic val5 = obj.chapter.data;
 	if (val5 == null)
 	{
-		Log.Append(RTLog.ELevel.e2, "Chapter pages for {0} not present? {1}", request.progressText, getResult.page);
+		Log.Append(RTLog.ELevel.ERROR, "Chapter pages for {0} not present? {1}", request.progressText, getResult.page);
 		SiteComplex.GetChapterImage_cb userCb5 = getChapterPagesState.userCb;
 		if (userCb5 != null)
 		{
@@ -93,7 +93,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	// A present but empty page list is reported as NO_PAGES, not RETRY.
 	if (!GetJsonContainerHasItems(val5))
 	{
-		Log.Append(RTLog.ELevel.e2, "{0} has no pages", request.progressText);
+		Log.Append(RTLog.ELevel.ERROR, "{0} has no pages", request.progressText);
 		SiteComplex.GetChapterImage_cb userCb6 = getChapterPagesState.userCb;
 		if (userCb6 != null)
 		{
@@ -134,7 +134,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	}
 	catch (Exception)
 	{
-		Log.Append(RTLog.ELevel.e2, "No images for {0}", request.progressText);
+		Log.Append(RTLog.ELevel.ERROR, "No images for {0}", request.progressText);
 	}
 	getChapterPagesState.urls = list.ToArray();
 	// Runs after urls is filled and before urlIdx is reset, so the first request uses the adjusted

@@ -119,7 +119,7 @@ namespace PoliteMangadexDL
 
                         string server = _removePort(reServer.Match(request.url).Groups[1].Value);
                         _badServers[server] = System.DateTime.Now;
-                        Log.Append(RTLog.ELevel.WARN, "{0}: Banning {1} for {2}H, switching to main server", request.progressText, server, 6);
+                        Log.Append(RTLog.ELevel.WARNING, "{0}: Banning {1} for {2}H, switching to main server", request.progressText, server, 6);
                         
                         // Falls through to the request code below, so the OK callback also runs
                         // for this failed result before the retry is queued.
@@ -154,7 +154,7 @@ namespace PoliteMangadexDL
             // just come back.
             if (state.urlIdx == state.urls.Length) // if we are at the end... 
             {
-                Global.progressUpdate?.Invoke(MainForm.eProgressType.done, request.progressText);
+                Global.progressUpdate?.Invoke(MainForm.eProgressType.done, request.progressText, 0, 0);
                 if (state.userCb != null) // if pointer isn't null, call it
                 {
                     state.userCb(eChapterImageCbStatus.DONE, 0, request.maximum, dummyMemoryStream, state.format, state.userData);

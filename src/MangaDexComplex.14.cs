@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 #endif
 
-using ZetaLongPaths;
 
 namespace PoliteMangadexDL {
     public partial class MangaDexComplex : SiteComplex {
@@ -54,7 +53,7 @@ namespace PoliteMangadexDL {
             foreach (var data in obj.data) {
                 dynamic eArg = _parseJsonChapterEntry(data, markFavorite: false, isNew: out dlNew);
                 if (eArg != null) {
-                    SendChapterUpdateEvent(this, new ChapterUpdateEventArgs(typeof(ChapterUpdateEventArgs), eArg, state.dlNew && dlNew));
+                    SendChapterUpdateEvent(this, new ChapterUpdateEventArgs(eArg, state.dlNew && dlNew));
                     state.cb?.Invoke(eArg, state.userData);
                 }
             }

@@ -9,10 +9,8 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Forms;
 using static HttpQueue;
-using static MangaDexComplex.Ninja;
 using static SiteComplex;
 using static Forms.MainForm;
-using static SiteSpecific;
 using static RTLog;
 
 public partial class MangaDexComplex : SiteComplex

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PoliteMangadexDL.Properties;
-using ZetaLongPaths;
 
 namespace PoliteMangadexDL;
 

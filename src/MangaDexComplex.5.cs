@@ -2,10 +2,8 @@ using System;
 using System.Text.RegularExpressions;
 using System.Linq;
 using System.Web;
-using CurlThin;
 using HtmlAgilityPack;
 using Newtonsoft.Json.Linq;
-using Database;
 
 namespace PoliteMangadexDL
 {

@@ -10,17 +10,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Web;
 using System.Windows.Forms;
-using Zeta.LongPaths;
 using static PoliteMangadexDL.Database;
-using static PoliteMangadexDL.Helpers;
 using static PoliteMangadexDL.Log;
 using static PoliteMangadexDL.SiteComplex;
-using File = Zeta.LongPaths.File;
-using FileInfo = Zeta.LongPaths.FileInfo;
-using FileStream = Zeta.LongPaths.FileStream;
-using Path = Zeta.LongPaths.Path;
-using StreamReader = Zeta.LongPaths.StreamReader;
-using StreamWriter = Zeta.LongPaths.StreamWriter;
 
 namespace PoliteMangadexDL {
   public partial class MangaDexComplex : SiteComplex {

@@ -7,16 +7,12 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Text.RegularExpressions;
 using System.Web;
 using static PoliteMangadexDL.Database;
-using static PoliteMangadexDL.DuplicateChapterUI;
 using static PoliteMangadexDL.HttpQueue;
 using static PoliteMangadexDL.NameFormatter;
 using static PoliteMangadexDL.RTLog;
 using static PoliteMangadexDL.SiteComplex;
-using static PoliteMangadexDL.ThreadUnsafeFile;
-using static PoliteMangadexDL.Forms.FullQualityUI;
 using static PoliteMangadexDL.Forms.MainForm;
 using PathString = System.String;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using ZetaLongPaths;
 using PoliteMangadexDL.Forms;
 
 namespace PoliteMangadexDL

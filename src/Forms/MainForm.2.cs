@@ -235,7 +235,7 @@ public partial class MainForm : Form
         }
 
         // Try to login first
-        if (Global.settings.start == Settings.eStart.nothing)
+        if (Global.settings.start == Settings.eStart.noLogin)
         {
             Log.Append(RTLog.ELevel.WARNING, "Not logging in yet!");
         }
@@ -354,7 +354,7 @@ public partial class MainForm : Form
         if (e.Mode == PowerModes.Resume)
         {
             // Check after waking from sleep
-            CheckForNextFind(force: true);
+            CheckForNextFind(isWakeup: true);
         }
     }
 

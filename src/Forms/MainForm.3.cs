@@ -7,11 +7,9 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
-using RTLog;
+using static PoliteMangadexDL.RTLog;
 
-using Database;
-using Download;
-using UIElements;
+using PoliteMangadexDL.UIElements;
 
 namespace PoliteMangadexDL.Forms;
 

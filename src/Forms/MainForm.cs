@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using PoliteMangadexDL.Database;
+using static PoliteMangadexDL.Database;
 
 using static PoliteMangadexDL.RTLog;
 
@@ -753,7 +753,7 @@ namespace PoliteMangadexDL.Forms {
 
 		private void recheckSeriesChaptersToolStripMenuItem_Click(object sender, EventArgs e) {
 			if (chaptersSeries != null) {
-				_recheckChaptersForSeries(chaptersSeries, true, true);
+				_recheckChapters(chaptersSeries, true);
 			}
 		}
 
