@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("PoliteMangadexDL")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("7.2.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("7.2.0+73253f80c47675986e7f2bdb8578f150bb168afc")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("7.2.0+084b3d179641a6a0d994852356f28e9085bd1803")]
 [assembly: System.Reflection.AssemblyProductAttribute("PoliteMangadexDL")]
 [assembly: System.Reflection.AssemblyTitleAttribute("PoliteMangadexDL")]
 [assembly: System.Reflection.AssemblyVersionAttribute("7.2.0.0")]
