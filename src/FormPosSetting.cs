@@ -18,13 +18,15 @@ namespace PoliteMangadexDL
 		private static readonly Random _r = new Random();
 
 		/// <summary>
-		/// Restores the window at its saved place, or at the given default size, kept on a screen.
+		/// Restores the window at its saved place and size, at least minWidth x minHeight and kept
+		/// on a screen.
 		/// With jiggle the window is moved a few pixels (winJiggleMin to winJiggleMax) each time,
 		/// and brought to the front.
 		/// </summary>
-		public void Apply(Form form, bool jiggle, int defWidth, int defHeight)
+		public void Apply(Form form, bool jiggle, int minWidth, int minHeight)
 		{
-			Size size = Size.Width > 0 && Size.Height > 0 ? Size : new Size(defWidth, defHeight);
+			Size size = Size.Width > 0 && Size.Height > 0 ? Size : form.Size;
+			size = new Size(Math.Max(size.Width, minWidth), Math.Max(size.Height, minHeight));
 			Point loc = Location.X != Unset && Location.Y != Unset ? Location : form.Location;
 
 			if (jiggle && Global.settings != null)

@@ -190,7 +190,7 @@ namespace PoliteMangadexDL.Forms
             });
             tvMain.DrawNode += tvMain_DrawNode;
             tvMain.AfterSelect += tvMain_AfterSelect;
-            pbCover = new PictureBox { Name = "pbCover", Dock = DockStyle.Bottom, Height = 300, SizeMode = PictureBoxSizeMode.Zoom };
+            pbCover = new PictureBox { Name = "pbCover", Dock = DockStyle.Bottom, Height = 280, SizeMode = PictureBoxSizeMode.Zoom };
             pnlLeft.Controls.Add(tvMain);
             pnlLeft.Controls.Add(pbCover);
 
@@ -546,7 +546,8 @@ namespace PoliteMangadexDL.Forms
             // ###### Form
             AutoScaleDimensions = new SizeF(9F, 18F);
             AutoScaleMode = AutoScaleMode.Font;
-            ClientSize = new Size(1180, 780);
+            Font = new Font("Segoe UI", 10F);
+            ClientSize = new Size(1200, 800);
             Controls.Add(tabs);
             Controls.Add(pnlLeft);
             Controls.Add(pnlBottom);

@@ -1,0 +1,4 @@
+#!/bin/bash
+# Builds the program and its tests and runs the tests under Xvfb and Mono.
+cd "$(dirname "$0")"
+MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x800x24" dotnet test tests/PoliteMangadexDL.Tests "$@"

@@ -1,0 +1,46 @@
+using System.IO;
+using System.Reflection;
+
+// Every test shares the program's static state (Global.db, Global.settings, the log), so they run one
+// at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PoliteMangadexDL.Tests
+{
+    internal static class TestSupport
+    {
+        /// <summary>
+        /// Global.Init as Program.Main runs it, then a fresh folder under the temp folder and
+        /// Global.dbFile pointing at a database in it.
+        /// </summary>
+        public static string NewDbFile()
+        {
+            Global.Init();
+            string dir = Path.Combine(Path.GetTempPath(), "pmdl-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Global.dbFile = Path.Combine(dir, Global.defaultDbFile);
+            return Global.dbFile;
+        }
+
+        /// <summary>
+        /// A private member of the program's classes (controls of the main window, mostly).
+        /// </summary>
+        public static T Get<T>(object o, string name)
+        {
+            for (Type? t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo? f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                if (f != null)
+                    return (T)f.GetValue(f.IsStatic ? null : o);
+            }
+            throw new MissingFieldException(o.GetType().Name, name);
+        }
+
+        public static object? Call(object o, string name, params object?[] args)
+        {
+            MethodInfo m = o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                ?? throw new MissingMethodException(o.GetType().Name, name);
+            return m.Invoke(m.IsStatic ? null : o, args);
+        }
+    }
+}
