@@ -1,4 +1,4 @@
-// PLACEHOLDER until the "Dialogs", "Colour themes" and "Program update check" issues: declarations only, so
+// PLACEHOLDER until the "Dialogs" and "Program update check" issues: declarations only, so
 // the program compiles and starts.
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -11,9 +11,6 @@ namespace PoliteMangadexDL.Forms
 	public class SeriesName : Form { public string name = ""; public bool nameLock; public bool canceled = true; public SeriesName(string name) { } }
 	public class CustomSaveName : Form { public string? custom; public CustomSaveName(Database.Series series) { } }
 	public class CrashForm : Form { public CrashForm(string title, string log) { } public void Append(string text) { } }
-	public class NewTheme : Form { public string name = ""; public NewTheme(string current, List<string> names) { } }
-	public class ThemeExport : Form { public ThemeExport(string text) { } }
-	public class ThemeImport : Form { public string import = ""; public ThemeImport(MainForm.GetThemeFromImportCb cb) { } }
 	public class Update : Form { public Update(string version, HtmlAgilityPack.HtmlNodeCollection notes) { } }
 	public class MainNewSeriesPanel
 	{
@@ -22,13 +19,5 @@ namespace PoliteMangadexDL.Forms
 		public void SetBGColor(System.Drawing.Color c) { }
 		public void SetSeriesName(string name) { }
 		public void SetSeriesName(string name, System.Drawing.Color c) { }
-	}
-}
-
-namespace ColorPickerCombo
-{
-	public class ColorPickerColumn : DataGridViewColumn
-	{
-		public ColorPickerColumn() : base(new DataGridViewTextBoxCell()) { }
 	}
 }
