@@ -31,8 +31,8 @@ namespace PoliteMangadexDL
         private readonly string _baseUrl;
         private readonly CurlNative.Easy.DataHandler _writeDelegate;
 
-        private static readonly Queue<MemoryStream> _responseStreamBinaryPool = new();
-        private static readonly Queue<MemoryStream> _responseStreamTextPool = new();
+        private static readonly ConcurrentQueue<MemoryStream> _responseStreamBinaryPool = new();
+        private static readonly ConcurrentQueue<MemoryStream> _responseStreamTextPool = new();
         private MemoryStream? _responseStream;
         private Dictionary<string, string>? _responseHeadersDict;
 

@@ -224,9 +224,9 @@ namespace PoliteMangadexDL {
             } catch(SiteException err) {
               resultGet.success = false;
               resultGet.errMsg = err.Message;
-              // A caught SiteException keeps the status from the failed attempt, which stays
-              // Unused unless something else set it. So for get/post/delete this check only skips
-              // a retry when that status is in the list.
+              // The status of the failed attempt decides, so codes like NotFound are not retried
+              // and reach the callback.
+              resultGet.rspCode = err.rspCode;
               if(!Global.dontRetryCodes.Contains(resultGet.rspCode))
                 retry = true;
             }
@@ -240,6 +240,7 @@ namespace PoliteMangadexDL {
             } catch(SiteException err) {
               resultPost.success = false;
               resultPost.errMsg = err.Message;
+              resultPost.rspCode = err.rspCode;
               if(!Global.dontRetryCodes.Contains(resultPost.rspCode))
                 retry = true;
             }
@@ -253,6 +254,7 @@ namespace PoliteMangadexDL {
             } catch(SiteException err) {
               resultDel.success = false;
               resultDel.errMsg = err.Message;
+              resultDel.rspCode = err.rspCode;
               if(!Global.dontRetryCodes.Contains(resultDel.rspCode))
                 retry = true;
             }
@@ -267,8 +269,6 @@ namespace PoliteMangadexDL {
             } catch(SiteException err) {
               resultBin.success = false;
               resultBin.errMsg = err.Message;
-              // Only binary requests copy the status from the exception, so codes like NotFound
-              // stop retries here.
               resultBin.rspCode = err.rspCode;
               if(!Global.dontRetryCodes.Contains(resultBin.rspCode))
                 retry = true;

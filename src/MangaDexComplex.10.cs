@@ -24,6 +24,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	catch (Exception)
 	{
 		Log.Append(RTLog.ELevel.ERROR, "Couldn't parse @home server URL for {0}", request.progressText);
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
 	dynamic val = obj;

@@ -60,7 +60,7 @@ namespace PoliteMangadexDL
                 int idx = state.urls[i].IndexOf("/data/", StringComparison.Ordinal);
                 if (idx >= 0)
                 {
-                    state.urls[i] = "https://uploads.mangadex.org/" + state.urls[i][(idx + 1)..];
+                    state.urls[i] = UploadsUrl + state.urls[i][(idx + 1)..];
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace PoliteMangadexDL
                     if (((result.rspCode == HttpStatusCode.Forbidden) || // Most likekly requesting the same picture twice.
                         (result.rspCode == HttpStatusCode.InternalServerError) || // seems to be returned when the chapter doesn't have that page... geez
                         (result.rspCode == HttpStatusCode.ServiceUnavailable)) && // html service unavailable means the api server is down and we should try the main one again
-                        (request.url is not null &&  request.url.Contains("uploads.mangadex.org") == false))
+                        (request.url is not null &&  request.url.Contains(UploadsUrl) == false))
                     {
                         // urlIdx already points past the failed page, so stepping back makes the
                         // fall-through request the same page again from the rewritten URL.

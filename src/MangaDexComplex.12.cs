@@ -69,7 +69,7 @@ namespace PoliteMangadexDL {
         } else {
           series = _parseJsonSeries(d, markFavorite: false, isChanged: out bool _);
         }
-        keepers.Add(series.id);
+        if ( series != null ) keepers.Add(series.id);
       }
       Global.db?.RemoveFetchItems(keepers);
 

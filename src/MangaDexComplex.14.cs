@@ -63,6 +63,8 @@ namespace PoliteMangadexDL {
                     _readChapterIds.Remove(state.series?.id);
                 }
                 Global.progressUpdate?.Invoke(PoliteMangadexDL.Forms.MainForm.eProgressType.done, request.progressText + ": Done", 0, 0);
+                // A null chapter tells the caller the list is complete.
+                state.cb?.Invoke(null, state.userData);
             } else {
                 state.pageNo++;
                 request.url = GetSeriesChaptersUrl(state.series, state.pageNo);

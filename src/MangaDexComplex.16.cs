@@ -106,12 +106,12 @@ namespace PoliteMangadexDL
             }
             if (json == null)
             {
-                Log.Append(RTLog.ELevel.ERROR, $"No JSON for {0}: {result.page}", request.progressText);
+                Log.Append(RTLog.ELevel.ERROR, "No JSON for {0}: {1}", request.progressText, result.page);
                 return;
             }
             if (json.data == null)
             {
-                Log.Append(RTLog.ELevel.ERROR, $"No JSON.data for {0}: {result.page}", request.progressText);
+                Log.Append(RTLog.ELevel.ERROR, "No JSON.data for {0}: {1}", request.progressText, result.page);
                 return;
             }
             int cnt = 0;

@@ -53,13 +53,13 @@ namespace PoliteMangadexDL {
           case "artist":
             artistIds.Add((string)relationship.id);
             if (relationship.attributes != null) {
-              authorNames[relationship.id] = relationship.attributes.name;
+              authorNames[(string)relationship.id] = (string)relationship.attributes.name;
             }
             break;
           case "author":
             authorIds.Add((string)relationship.id);
             if (relationship.attributes != null) {
-              authorNames[relationship.id] = relationship.attributes.name;
+              authorNames[(string)relationship.id] = (string)relationship.attributes.name;
             }
             break;
           }
@@ -246,8 +246,8 @@ namespace PoliteMangadexDL {
       }
 
       // Check authors
-      if (authorIds != dbSeries.authors ||
-          artistIds != dbSeries.artists) {
+      if (!authorIds.SequenceEqual(dbSeries.authors) ||
+          !artistIds.SequenceEqual(dbSeries.artists)) {
         dbSeries.authors = authorIds;
         dbSeries.artists = artistIds;
         doSave = true;

@@ -12,7 +12,7 @@ namespace PoliteMangadexDL
     {
         public override string Name { get { return "selnotro.example"; } }
 
-        protected override string BaseUrl => "https://selnotro.example/pmd/";
+        protected override string BaseUrl => MangaDexComplex.UpdateUrl;
 
         public override bool Login(AuthCheck_cb cb)
         {
