@@ -58,15 +58,20 @@ namespace PoliteMangadexDL
 			}
 
 			ListBox? lb = _lb;
-			if (lb == null || lb.IsDisposed || !lb.IsHandleCreated || Global.closing)
+			if (lb == null || lb.IsDisposed || Global.closing)
 				return;
-			lb.BeginInvoke((MethodInvoker)delegate
+			MethodInvoker add = delegate
 			{
 				if (lb.Items.Count >= MaxLines)
 					lb.Items.RemoveAt(0);
 				lb.Items.Add(line);
-				lb.TopIndex = lb.Items.Count - 1;
-			});
+				// Keeps the newest line in view at the bottom.
+				lb.TopIndex = Math.Max(0, lb.Items.Count - Math.Max(1, lb.ClientSize.Height / Math.Max(1, lb.ItemHeight)));
+			};
+			if (lb.InvokeRequired)
+				lb.BeginInvoke(add);
+			else
+				add();
 		}
 
 		public string CopyToClipboard(bool toClipboard)

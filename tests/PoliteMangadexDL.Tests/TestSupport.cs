@@ -36,6 +36,22 @@ namespace PoliteMangadexDL.Tests
             throw new MissingFieldException(o.GetType().Name, name);
         }
 
+        /// <summary>
+        /// Runs the message loop until the condition holds (requests answer on the UI thread when
+        /// started from it), failing after the timeout.
+        /// </summary>
+        public static void WaitFor(Func<bool> done, int seconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("condition not met in time; the log:\n" + Log.log.CopyToClipboard(false));
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
         public static object? Call(object o, string name, params object?[] args)
         {
             MethodInfo m = o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
