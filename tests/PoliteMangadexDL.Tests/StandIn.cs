@@ -64,6 +64,15 @@ namespace PoliteMangadexDL.Tests
             return client.DoGetAndPostLibCurl(Url + "/_state", "").response;
         }
 
+        /// <summary>
+        /// The version the stand-in's update page offers.
+        /// </summary>
+        public void SetUpdateVersion(string version)
+        {
+            using var client = new CurlHttpClient("test", Url);
+            client.DoGetAndPostLibCurl(Url + "/_version?v=" + Uri.EscapeDataString(version), "{}");
+        }
+
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(MangaDexComplex.SiteEnvVar, null);

@@ -85,5 +85,24 @@ namespace PoliteMangadexDL.Tests
             Assert.Equal(Global.settings.saveName, TestSupport.Get<TextBox>(form, "tbName").Text);
             TestSupport.Call(form, "_closeDB");
         }
+    
+        [Fact]
+        public void OptionChangedOnItsPageIsKeptAfterClosingAndStartingAgain()
+        {
+            TestSupport.NewDbFile();
+            using (var form = new MainForm())
+            {
+                _ = form.Handle;
+                TestSupport.Get<TextBox>(form, "tbUsername").Text = "  someone ";
+                TestSupport.Get<NumericUpDown>(form, "udRetryTimes").Value = 42;
+                form.Close();
+            }
+            Assert.Null(Global.db);
+
+            using var again = new MainForm();
+            Assert.Equal("someone", TestSupport.Get<TextBox>(again, "tbUsername").Text);
+            Assert.Equal(42, TestSupport.Get<NumericUpDown>(again, "udRetryTimes").Value);
+            TestSupport.Call(again, "_closeDB");
+        }
     }
 }
