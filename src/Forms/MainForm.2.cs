@@ -782,6 +782,11 @@ public partial class MainForm : Form
             return;
         }
 
+        DeleteCovers();
+    }
+
+    private Task DeleteCovers()
+    {
         // The list is read on the UI thread; the loop below runs on a worker thread inside one
         // transaction, so a failure leaves every image in place.
         List<Series> series = Global.db.GetAllSeries();
@@ -789,7 +794,7 @@ public partial class MainForm : Form
         int missing = 0;
         int count = 0;
 
-        Task.Factory.StartNew(() =>
+        return Task.Factory.StartNew(() =>
         {
             using (TransactionScope transaction = new TransactionScope())
             {
