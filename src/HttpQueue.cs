@@ -165,8 +165,6 @@ namespace PoliteMangadexDL {
 
     private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 
-      // After a cancel or error the next request is not started, so the queue stays idle until
-      // NewRequest is called again.
       if (e.Cancelled || e.Error != null) {
         if (_workerRequest != null) {
           // HttpStatusCode.Unused stands for "no response" here, since no status is known.
@@ -182,10 +180,10 @@ namespace PoliteMangadexDL {
         _workerRequest = null;
         var result = (Progress)e.Result;
         result.request?.callback?.Invoke(result);
-        // Started after the callback, so a request the callback queues can take priority over
-        // older ones.
-        _startNext();
       }
+      // Started after the callback, so a request the callback queues can take priority over
+      // older ones; also after a cancel, for requests queued since (Cancel cleared the rest).
+      _startNext();
     }
 
     private void _worker_ProgressChanged(object sender, ProgressChangedEventArgs e) { }

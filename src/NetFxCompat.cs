@@ -39,9 +39,9 @@ namespace PoliteMangadexDL
 
 	public partial class MangaDexComplex
 	{
-		private static readonly Regex _myRegex = new("https?://(.*?)/", RegexOptions.Compiled);
-
-		private static partial Regex MyRegex() => _myRegex;
+		// A new instance each call: reServer keeps the one it gets, and its initialiser may run before a static
+		// field of this file is set.
+		private static partial Regex MyRegex() => new("https?://(.*?)/", RegexOptions.Compiled);
 	}
 }
 

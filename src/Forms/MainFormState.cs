@@ -127,6 +127,7 @@ public partial class MainForm
 
         ColorTabOnNewDb();
         InitOptions();
+        _dlQueue.RestoreChapters();
     }
 
     private void _closeDB()
