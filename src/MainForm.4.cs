@@ -582,7 +582,7 @@ namespace PoliteMangadexDL.Forms
 			// eThemeItems merge into one ThemeItem instead of replacing each other.
 			if (!t.items.TryGetValue(id, out themeItem))
 			{
-				themeItem = new ThemeItem() { id = id };
+				themeItem = new ThemeItem() { id = id, bg = Color.Black, fg = Color.White };
 			}
 
 			Color	clr;
@@ -744,6 +744,7 @@ namespace PoliteMangadexDL.Forms
 			// into db items.
 			_applyTheme();						// snag any colors they changed in the GUI
 			var	name = Global.theme.name;
+			_themes[name] = _copyTheme(Global.theme);
 
 			// The theme is first written under "=temp=" and renamed only after the save completes.
 			// If it fails partway, the existing theme under the real name is still intact.

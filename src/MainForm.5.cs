@@ -105,7 +105,9 @@ namespace PoliteMangadexDL.Forms
     /// </summary>
     private bool _setTheme( string name, bool save = true )
     {
-      Global.theme = _findTheme( name );
+      // A copy, so grid edits stay out of the stored theme until saved, and Cancel or choosing
+      // another theme drops them.
+      Global.theme = _copyTheme( _findTheme( name ) );
       if ( null == Global.theme ) return false;
 
       // This is a counter rather than a flag so callers can hold it too. While it is above zero,
