@@ -569,8 +569,8 @@ public partial class MainForm : Form
 
             // Store old name
             NameFormatter.ValuesDict values = MainForm.GetNameFormatValues(series, chapter: null, group: null);
-            NameFormatter formatter = series.h ? Global.hNameFormatter : Global.nameFormatter;
-            string sourceParentDir = series.h ? Global.settings?.saveHDir : Global.settings?.saveDir;
+            NameFormatter formatter = series.h && Global.hNameFormatter != null ? Global.hNameFormatter : Global.nameFormatter;
+            string sourceParentDir = series.h && !string.IsNullOrWhiteSpace(Global.settings?.saveHDir) ? Global.settings.saveHDir : Global.settings?.saveDir;
             // Rebuilds the folder path the series has now, from its current name and H flag; the
             // rename only works if this matches the path used when saving.
             string sourceSubDir = Global.SanitizeFilename(formatter?.Format(values, NameFormatter.notPageIgnore))?.Trim();
@@ -586,8 +586,8 @@ public partial class MainForm : Form
             }
 
             // Store new name
-            formatter = newH ? Global.hNameFormatter : Global.nameFormatter;
-            // Unlike the source path, an empty H directory falls back to the normal save
+            formatter = newH && Global.hNameFormatter != null ? Global.hNameFormatter : Global.nameFormatter;
+            // As for the source path, an empty H directory falls back to the normal save
             // directory.
             string? newParentDir = newH && !string.IsNullOrWhiteSpace(Global.settings?.saveHDir) ? Global.settings.saveHDir : Global.settings?.saveDir;
             // Only the series value changes, so the new path differs from the old one just by name

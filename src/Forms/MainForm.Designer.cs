@@ -75,6 +75,19 @@ namespace PoliteMangadexDL.Forms
             return item;
         }
 
+        // Context-menu shortcuts are run by _contextMenuKeys for the grid that has the menu, so a key
+        // works only in its own grid (Mono would take a ShortcutKeys key from every control).
+        private static ToolStripMenuItem ContextItem(string name, string text, EventHandler click, Keys keys = Keys.None)
+        {
+            var item = Item(name, text, click);
+            if (keys != Keys.None)
+            {
+                item.Tag = keys;
+                item.ShortcutKeyDisplayString = new KeysConverter().ConvertToString(keys);
+            }
+            return item;
+        }
+
         private static Panel FilterBar(Control page, TextBox tb, RoundedButton clear, Label typeSearch)
         {
             var bar = new Panel { Dock = DockStyle.Top, Height = 34 };
@@ -116,48 +129,48 @@ namespace PoliteMangadexDL.Forms
             mainMenu.Items.AddRange(new ToolStripItem[] { actionsToolStripMenuItem, helpToolStripMenuItem });
 
             menuSeries = new ContextMenuStrip(components) { Name = "menuSeries" };
-            favoriteSeriesInfoToolStripMenuItem = Item("favoriteSeriesInfoToolStripMenuItem", "Favorite", favoriteSeriesInfoToolStripMenuItem_Click, Keys.Insert);
-            unfavoriteSeriesInfoToolStripMenuItem = Item("unfavoriteSeriesInfoToolStripMenuItem", "Unfavorite", unfavoriteSeriesInfoToolStripMenuItem_Click, Keys.Delete);
-            unfavoriteDeleteSeriesInfoToolStripMenuItem = Item("unfavoriteDeleteSeriesInfoToolStripMenuItem", "Unfavorite and Forget...", unfavoriteDeleteSeriesInfoToolStripMenuItem_Click, Keys.Control | Keys.Delete);
-            overrideSeriesNameToolStripMenuItem = Item("overrideSeriesNameToolStripMenuItem", "Change Series Name...", overrideSeriesNameToolStripMenuItem_Click, Keys.Control | Keys.N);
-            menuSeriesViewOnMangadex = Item("menuSeriesViewOnMangadex", "View at MangaDex", menuSeriesViewOnMangadex_Click, Keys.Control | Keys.M);
-            menuSeriesRecheckCovers = Item("menuSeriesRecheckCovers", "Re-check Cover Images", menuSeriesRecheckCovers_Click, Keys.Control | Keys.I);
-            menuSeriesCopyName = Item("menuSeriesCopyName", "Copy Names", menuSeriesCopyName_Click);
-            recheckSeriesChaptersToolStripMenuItem = Item("recheckSeriesChaptersToolStripMenuItem", "Recheck Series Chapters", recheckSeriesChaptersToolStripMenuItem_Click);
-            menuSeriesRecheckFavorites = Item("menuSeriesRecheckFavorites", "Recheck All Favorites...", menuSeriesRecheckFavorites_Click);
+            favoriteSeriesInfoToolStripMenuItem = ContextItem("favoriteSeriesInfoToolStripMenuItem", "Favorite", favoriteSeriesInfoToolStripMenuItem_Click, Keys.Insert);
+            unfavoriteSeriesInfoToolStripMenuItem = ContextItem("unfavoriteSeriesInfoToolStripMenuItem", "Unfavorite", unfavoriteSeriesInfoToolStripMenuItem_Click, Keys.Delete);
+            unfavoriteDeleteSeriesInfoToolStripMenuItem = ContextItem("unfavoriteDeleteSeriesInfoToolStripMenuItem", "Unfavorite and Forget...", unfavoriteDeleteSeriesInfoToolStripMenuItem_Click, Keys.Control | Keys.Delete);
+            overrideSeriesNameToolStripMenuItem = ContextItem("overrideSeriesNameToolStripMenuItem", "Change Series Name...", overrideSeriesNameToolStripMenuItem_Click, Keys.Control | Keys.N);
+            menuSeriesViewOnMangadex = ContextItem("menuSeriesViewOnMangadex", "View at MangaDex", menuSeriesViewOnMangadex_Click, Keys.Control | Keys.M);
+            menuSeriesRecheckCovers = ContextItem("menuSeriesRecheckCovers", "Re-check Cover Images", menuSeriesRecheckCovers_Click, Keys.Control | Keys.I);
+            menuSeriesCopyName = ContextItem("menuSeriesCopyName", "Copy Names", menuSeriesCopyName_Click);
+            recheckSeriesChaptersToolStripMenuItem = ContextItem("recheckSeriesChaptersToolStripMenuItem", "Recheck Series Chapters", recheckSeriesChaptersToolStripMenuItem_Click);
+            menuSeriesRecheckFavorites = ContextItem("menuSeriesRecheckFavorites", "Recheck All Favorites...", menuSeriesRecheckFavorites_Click);
             menuSeries.Items.AddRange(new ToolStripItem[] {
                 favoriteSeriesInfoToolStripMenuItem, unfavoriteSeriesInfoToolStripMenuItem, unfavoriteDeleteSeriesInfoToolStripMenuItem,
                 new ToolStripSeparator(), overrideSeriesNameToolStripMenuItem, menuSeriesViewOnMangadex, menuSeriesRecheckCovers, menuSeriesCopyName,
                 new ToolStripSeparator(), recheckSeriesChaptersToolStripMenuItem, menuSeriesRecheckFavorites });
 
             menuChapters = new ContextMenuStrip(components) { Name = "menuChapters" };
-            menuChaptersViewAtMangadex = Item("menuChaptersViewAtMangadex", "View at MangaDex", menuChaptersViewAtMangadex_Click, Keys.Control | Keys.M);
-            menuChaptersAddToQueue = Item("menuChaptersAddToQueue", "Add to Queue", menuChaptersAddToQueue_Click);
-            menuChaptersDownloadNow = Item("menuChaptersDownloadNow", "Download Now", menuChaptersDownloadNow_Click);
-            menuChaptersMarkAsRead = Item("menuChaptersMarkAsRead", "Mark as Read", menuChaptersMarkAsRead_Click);
-            menuChaptersMarkAsUnread = Item("menuChaptersMarkAsUnread", "Mark as Unread", menuChaptersMarkAsUnread_Click);
-            var recheckChapters = Item("menuChaptersRecheckSeriesChapters", "Recheck Series Chapters", recheckSeriesChaptersToolStripMenuItem_Click);
+            menuChaptersViewAtMangadex = ContextItem("menuChaptersViewAtMangadex", "View at MangaDex", menuChaptersViewAtMangadex_Click, Keys.Control | Keys.M);
+            menuChaptersAddToQueue = ContextItem("menuChaptersAddToQueue", "Add to Queue", menuChaptersAddToQueue_Click);
+            menuChaptersDownloadNow = ContextItem("menuChaptersDownloadNow", "Download Now", menuChaptersDownloadNow_Click);
+            menuChaptersMarkAsRead = ContextItem("menuChaptersMarkAsRead", "Mark as Read", menuChaptersMarkAsRead_Click);
+            menuChaptersMarkAsUnread = ContextItem("menuChaptersMarkAsUnread", "Mark as Unread", menuChaptersMarkAsUnread_Click);
+            var recheckChapters = ContextItem("menuChaptersRecheckSeriesChapters", "Recheck Series Chapters", recheckSeriesChaptersToolStripMenuItem_Click);
             menuChapters.Items.AddRange(new ToolStripItem[] {
                 menuChaptersViewAtMangadex, new ToolStripSeparator(), menuChaptersAddToQueue, menuChaptersDownloadNow,
                 new ToolStripSeparator(), menuChaptersMarkAsRead, menuChaptersMarkAsUnread, new ToolStripSeparator(), recheckChapters });
 
             menuGroups = new ContextMenuStrip(components) { Name = "menuGroups" };
-            menuGroupsViewOnMangadex = Item("menuGroupsViewOnMangadex", "View at MangaDex", menuGroupsViewOnMangadex_Click, Keys.Control | Keys.M);
-            menuGroupsIgnore = Item("menuGroupsIgnore", "Ignore", menuGroupsIgnore_Click);
-            menuGroupsUnignore = Item("menuGroupsUnignore", "Unignore", menuGroupsUnignore_Click);
-            menuGroupsFake = Item("menuGroupsFake", "Mark Fake", menuGroupsFake_Click);
-            menuGroupsUnfake = Item("menuGroupsUnfake", "Unmark Fake", menuGroupsUnfake_Click);
-            recheckSelectedGroupsToolStripMenuItem = Item("recheckSelectedGroupsToolStripMenuItem", "Recheck Selected Groups", recheckSelectedGroupsToolStripMenuItem_Click);
+            menuGroupsViewOnMangadex = ContextItem("menuGroupsViewOnMangadex", "View at MangaDex", menuGroupsViewOnMangadex_Click, Keys.Control | Keys.M);
+            menuGroupsIgnore = ContextItem("menuGroupsIgnore", "Ignore", menuGroupsIgnore_Click);
+            menuGroupsUnignore = ContextItem("menuGroupsUnignore", "Unignore", menuGroupsUnignore_Click);
+            menuGroupsFake = ContextItem("menuGroupsFake", "Mark Fake", menuGroupsFake_Click);
+            menuGroupsUnfake = ContextItem("menuGroupsUnfake", "Unmark Fake", menuGroupsUnfake_Click);
+            recheckSelectedGroupsToolStripMenuItem = ContextItem("recheckSelectedGroupsToolStripMenuItem", "Recheck Selected Groups", recheckSelectedGroupsToolStripMenuItem_Click);
             menuGroups.Items.AddRange(new ToolStripItem[] {
                 menuGroupsViewOnMangadex, new ToolStripSeparator(), menuGroupsIgnore, menuGroupsUnignore, menuGroupsFake, menuGroupsUnfake,
                 new ToolStripSeparator(), recheckSelectedGroupsToolStripMenuItem });
 
             menuAuthors = new ContextMenuStrip(components) { Name = "menuAuthors" };
-            menuAuthorsViewOnMangadex = Item("menuAuthorsViewOnMangadex", "View at MangaDex", menuAuthorsViewOnMangadex_Click, Keys.Control | Keys.M);
-            menuAuthorsIgnore = Item("menuAuthorsIgnore", "Ignore", menuAuthorsIgnore_Click);
-            menuAuthorsUnignore = Item("menuAuthorsUnignore", "Unignore", menuAuthorsUnignore_Click);
-            menuAuthorsFavorite = Item("menuAuthorsFavorite", "Favorite", menuAuthorsFavorite_Click);
-            menuAuthorsUnfavorite = Item("menuAuthorsUnfavorite", "Unfavorite", menuAuthorsUnfavorite_Click);
+            menuAuthorsViewOnMangadex = ContextItem("menuAuthorsViewOnMangadex", "View at MangaDex", menuAuthorsViewOnMangadex_Click, Keys.Control | Keys.M);
+            menuAuthorsIgnore = ContextItem("menuAuthorsIgnore", "Ignore", menuAuthorsIgnore_Click);
+            menuAuthorsUnignore = ContextItem("menuAuthorsUnignore", "Unignore", menuAuthorsUnignore_Click);
+            menuAuthorsFavorite = ContextItem("menuAuthorsFavorite", "Favorite", menuAuthorsFavorite_Click);
+            menuAuthorsUnfavorite = ContextItem("menuAuthorsUnfavorite", "Unfavorite", menuAuthorsUnfavorite_Click);
             menuAuthors.Items.AddRange(new ToolStripItem[] {
                 menuAuthorsViewOnMangadex, new ToolStripSeparator(), menuAuthorsIgnore, menuAuthorsUnignore, menuAuthorsFavorite, menuAuthorsUnfavorite });
 
@@ -273,6 +286,7 @@ namespace PoliteMangadexDL.Forms
 
             splitSeries = new SplitContainer { Name = "splitSeries", Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             dgvSeries = NewGrid("dgvSeries");
+            dgvSeries.KeyDown += _contextMenuKeys;
             dgvSeries.ContextMenuStrip = menuSeries;
             colSeriesFavorite = Col<DataGridViewCheckBoxColumn>("colSeriesFavorite", "Fav", "Favorite");
             colSeriesPriority = Col<DataGridViewTextBoxColumn>("colSeriesPriority", "Pri", "Priority", false);
@@ -289,6 +303,7 @@ namespace PoliteMangadexDL.Forms
             dgvSeries.KeyDown += dgvSeries_KeyDown;
 
             dgvChapters = NewGrid("dgvChapters");
+            dgvChapters.KeyDown += _contextMenuKeys;
             dgvChapters.ContextMenuStrip = menuChapters;
             colChaptersDone = Col<DataGridViewCheckBoxColumn>("colChaptersDone", "Read", "colChaptersDone", false);
             colChaptersVol = Col<DataGridViewTextBoxColumn>("colChaptersVol", "Vol", "colChaptersVol");
@@ -320,6 +335,7 @@ namespace PoliteMangadexDL.Forms
 
             // ###### Groups
             dgvGroups = NewGrid("dgvGroups");
+            dgvGroups.KeyDown += _contextMenuKeys;
             dgvGroups.ContextMenuStrip = menuGroups;
             colGroupsIgnore = Col<DataGridViewCheckBoxColumn>("colGroupsIgnore", "Ignore", "Ignore", false);
             colGroupsFake = Col<DataGridViewCheckBoxColumn>("colGroupsFake", "Fake", "Fake", false);
@@ -335,6 +351,7 @@ namespace PoliteMangadexDL.Forms
 
             // ###### Authors
             dgvAuthors = NewGrid("dgvAuthors");
+            dgvAuthors.KeyDown += _contextMenuKeys;
             dgvAuthors.ContextMenuStrip = menuAuthors;
             colAuthorsIgnore = Col<DataGridViewCheckBoxColumn>("colAuthorsIgnore", "Ignore", "Ignore", false);
             colAuthorsFavorite = Col<DataGridViewCheckBoxColumn>("colAuthorsFavorite", "Favorite", "Favorite", false);

@@ -195,6 +195,22 @@ public partial class MainForm
         helpForm.BringToFront();
     }
 
+    // Runs the item of the grid's own context menu whose shortcut was pressed (ContextItem).
+    private void _contextMenuKeys(object? sender, KeyEventArgs e)
+    {
+        if (sender is not Control { ContextMenuStrip: { } menu })
+            return;
+        foreach (ToolStripMenuItem item in menu.Items.OfType<ToolStripMenuItem>())
+        {
+            if (item.Tag is Keys keys && keys == e.KeyData)
+            {
+                e.SuppressKeyPress = true;
+                item.PerformClick();
+                return;
+            }
+        }
+    }
+
     // +/- change the priority of the selected series (F1 help).
     private void dgvSeries_KeyDown(object? sender, KeyEventArgs e)
     {
