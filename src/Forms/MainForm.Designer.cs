@@ -260,6 +260,9 @@ namespace PoliteMangadexDL.Forms
             colDlLang = Col<DataGridViewTextBoxColumn>("colDlLang", "Lang", "");
             colDlGroup = Col<DataGridViewTextBoxColumn>("colDlGroup", "Group", "");
             colDlGroup.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            colDlSeries.MinimumWidth = 180;
+            colDlTitle.MinimumWidth = 180;
+            colDlGroup.MinimumWidth = 120;
             // Hidden cells holding the row's objects; the cover code reads the cell named "series".
             colDlSeriesData = new DataGridViewTextBoxColumn { Name = "series", Visible = false };
             colDlChapterData = new DataGridViewTextBoxColumn { Name = "chapter", Visible = false };
@@ -295,7 +298,10 @@ namespace PoliteMangadexDL.Forms
             colSeriesCustomSave = Col<DataGridViewCheckBoxColumn>("colSeriesCustomSave", "Custom Save", "CustomSave", false);
             colSeriesName = Col<DataGridViewTextBoxColumn>("colSeriesName", "Name", "Name");
             colSeriesName.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            // Mono sizes AllCells and Fill columns only once, before any rows: minimum widths keep them readable.
+            colSeriesName.MinimumWidth = 300;
             colSeriesLastUpdate = Col<DataGridViewTextBoxColumn>("colSeriesLastUpdate", "Last Update", "LastUpdate");
+            colSeriesLastUpdate.MinimumWidth = 140;
             dgvSeries.Columns.AddRange(new DataGridViewColumn[] {
                 colSeriesFavorite, colSeriesPriority, colSeriesOneshot, colSeriesH, colSeriesCustomSave, colSeriesName, colSeriesLastUpdate });
             dgvSeries.CellContentClick += DgvSeries_CellContentClick;
@@ -313,6 +319,8 @@ namespace PoliteMangadexDL.Forms
             colChaptersTitle.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
             colChaptersGroup = Col<DataGridViewTextBoxColumn>("colChaptersGroup", "Group", "colChaptersGroup");
             colChaptersTime = Col<DataGridViewTextBoxColumn>("colChaptersTime", "Time", "colChaptersTime");
+            colChaptersTime.MinimumWidth = 140;
+            colChaptersGroup.MinimumWidth = 120;
             dgvChapters.Columns.AddRange(new DataGridViewColumn[] {
                 colChaptersDone, colChaptersVol, colChaptersChap, colChaptersLang, colChaptersTitle, colChaptersGroup, colChaptersTime });
             dgvChapters.Enter += dgvChapters_Enter;
@@ -341,6 +349,7 @@ namespace PoliteMangadexDL.Forms
             colGroupsFake = Col<DataGridViewCheckBoxColumn>("colGroupsFake", "Fake", "Fake", false);
             colGroupsName = Col<DataGridViewTextBoxColumn>("colGroupsName", "Name", "Name");
             colGroupsName.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            colGroupsName.MinimumWidth = 300;
             dgvGroups.Columns.AddRange(new DataGridViewColumn[] { colGroupsIgnore, colGroupsFake, colGroupsName });
             dgvGroups.KeyPress += dgvGroups_KeyPress;
             tabGroups.Controls.Add(dgvGroups);
@@ -357,6 +366,7 @@ namespace PoliteMangadexDL.Forms
             colAuthorsFavorite = Col<DataGridViewCheckBoxColumn>("colAuthorsFavorite", "Favorite", "Favorite", false);
             colAuthorsName = Col<DataGridViewTextBoxColumn>("colAuthorsName", "Name", "Name");
             colAuthorsName.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            colAuthorsName.MinimumWidth = 300;
             dgvAuthors.Columns.AddRange(new DataGridViewColumn[] { colAuthorsIgnore, colAuthorsFavorite, colAuthorsName });
             dgvAuthors.KeyPress += dgvAuthors_KeyPress;
             tabAuthors.Controls.Add(dgvAuthors);
