@@ -114,14 +114,12 @@ namespace PoliteMangadexDL {
       // Offset of at least 10 pixels, even when the child is larger than the parent.
       var x = Math.Max(parent.Width - child.Width, 10);
       var y = Math.Max(parent.Height - child.Height, 10);
-      var vis = child.Visible;
-      // A hidden child is briefly shown so its position can be set, then hidden again.
-      if(!vis)
-        child.Show();
+      // A hidden child keeps this position when it is shown only with a manual start position.
+      // (Showing and hiding it first made Mono's ShowDialog leave the dialog disabled.)
+      if(!child.Visible)
+        child.StartPosition = FormStartPosition.Manual;
       child.Top = parent.Top + y / 2;
       child.Left = parent.Left + x / 2;
-      if(!vis)
-        child.Hide();
     }
 
     public static DataGridViewAutoSizeColumnMode[] GetNormalDgvColumnStates(DataGridView dgv) {
