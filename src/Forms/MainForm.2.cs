@@ -423,7 +423,8 @@ public partial class MainForm : Form
         switch ((eTabs)tabs.SelectedIndex)
         {
             case eTabs.NewSeries:
-                focus = null;
+                InitNewSeries();
+                focus = tblNewSeries;
                 break;
 
             case eTabs.DLQueue:

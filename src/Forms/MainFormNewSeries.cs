@@ -3,11 +3,15 @@ namespace PoliteMangadexDL.Forms;
 public partial class MainForm
 {
     /// <summary>
-    /// Fills the table with sample rows in set colors; rows start at 1, so table row 0 is left for
-    /// whatever control is already there.
+    /// Fills the table with sample rows in set colors, once, on first view; rows start at 1, so
+    /// table row 0 is left for whatever control is already there.
     /// </summary>
     private void InitNewSeries ()
     {
+        if (_initedNewSeries)
+            return;
+        _initedNewSeries = true;
+
         int row = 1;
 
         MainNewSeriesPanel panel = new ();
@@ -35,8 +39,8 @@ public partial class MainForm
     }
 
     /// <summary>
-    /// Up and Down step through the table's controls and stop at either end; moving focus back to
-    /// the table keeps it receiving keys.
+    /// Up and Down step through the table's controls and stop at either end; taking the key as an
+    /// input key keeps it from moving focus out of the table, so the table goes on receiving keys.
     /// </summary>
     private void tblNewSeries_PreviewKeyDown (object sender, PreviewKeyDownEventArgs e)
     {
@@ -48,7 +52,7 @@ public partial class MainForm
             _currentRow--;
             tblNewSeries.Controls [_currentRow].Select ();
             tblNewSeries.Select ();
-            e.IsInputKey = false;
+            e.IsInputKey = true;
             break;
         case Keys.Down:
             if (_currentRow >= tblNewSeries.Controls.Count - 1)
@@ -56,7 +60,7 @@ public partial class MainForm
             _currentRow++;
             tblNewSeries.Controls [_currentRow].Select ();
             tblNewSeries.Select ();
-            e.IsInputKey = false;
+            e.IsInputKey = true;
             break;
         }
     }

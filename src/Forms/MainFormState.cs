@@ -84,6 +84,7 @@ public partial class MainForm
 
     // New series
     private int _currentRow;
+    private bool _initedNewSeries;
 
     // Colours
     private int _ignoreDgvColorChanged;
