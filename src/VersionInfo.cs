@@ -15,13 +15,13 @@ namespace PoliteMangadexDL
 		}
 
 		/// <summary>
-		/// "PMDL v7.2.0" (window title), or with alternate "PMDL Version 7.2.0.0" (about box, crash
+		/// "PMDL v7.2.0" (window title), or with alternate the full "PMDL 7.2.0.0" (about box, crash
 		/// report). Without a name only the version number is given.
 		/// </summary>
 		public static string GetVersionString(string appName = "", bool alternate = false)
 		{
 			Version v = GetVersion() ?? new Version(0, 0, 0, 0);
-			string version = alternate ? $"Version {v}" : $"v{v.Major}.{v.Minor}.{v.Build}";
+			string version = alternate ? v.ToString() : $"v{v.Major}.{v.Minor}.{v.Build}";
 			return string.IsNullOrEmpty(appName) ? version.TrimStart('v') : $"{appName} {version}";
 		}
 
