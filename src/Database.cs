@@ -532,6 +532,7 @@ namespace PoliteMangadexDL {
     }
 
     public void DeleteAuthor( string id ) {
+      _authors.Remove(id);
       using var cmd = new SqliteCommand( "DELETE FROM author WHERE id=@id", _conn );
       cmd.Parameters.AddWithValue( "@id", id );
       try {

@@ -57,6 +57,9 @@ namespace PoliteMangadexDL
 			_dvFilterPfx = filterPfx;
 			_next = new System.Threading.Timer(_nextCb);
 			constructorCommon();
+			// The base filter is put (back) on the view: binding the view to a BindingSource clears
+			// its RowFilter under Mono.
+			_updateDvFilter();
 		}
 
 		private void constructorCommon()

@@ -320,7 +320,7 @@ public partial class MainForm : Form
 		_unFavoriteFont = new Font(_favoriteFont, FontStyle.Strikeout);
 
 		seriesFilterBox = new DgvFilterBox(tbFilterSeries, btnClearSeriesFilter, _dvSeries, _bsSeries,
-							"Name", _dvSeries.RowFilter ?? "");
+							"Name", _GetSeriesFilterPfx());
 		seriesTypeSearch = new DgvTypeSearch(dgvSeries, colSeriesName.Index, lblSeriesTypeSearch);
 		List<KeyValuePair<DataGridViewColumn, bool>> sortList =
 			[

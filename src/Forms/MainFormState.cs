@@ -171,7 +171,7 @@ public partial class MainForm
 
         authorsSort = new DgvMultiSort(dgvAuthors, _bsAuthors);
         authorsSort.SetSortOrder([new KeyValuePair<DataGridViewColumn, bool>(colAuthorsName, true)]);
-        authorsFilter = new DgvFilterBox(tbFilterAuthors, btnClearAuthorsFilter, _dvAuthors, _bsAuthors, "Name", _dvAuthors.RowFilter);
+        authorsFilter = new DgvFilterBox(tbFilterAuthors, btnClearAuthorsFilter, _dvAuthors, _bsAuthors, "Name", "NOT Deleted");
         authorsTypeSearch = new DgvTypeSearch(dgvAuthors, colAuthorsName.Index, lblAuthorsTypeSearch);
         dgvAuthors.CellMouseUp += DgvAuthors_CellMouseUp;
         dgvAuthors.CellFormatting += DgvAuthors_CellFormatting;

@@ -77,7 +77,7 @@ public partial class MainForm
         });
         // The base filter string is passed so text filtering is combined with hiding deleted rows,
         // not a replacement for it.
-        groupsFilter = new DgvFilterBox (tbFilterGroups, btnClearGroupsFilter, _dvGroups, _bsGroups, "Name", _dvGroups?.RowFilter ?? "");
+        groupsFilter = new DgvFilterBox (tbFilterGroups, btnClearGroupsFilter, _dvGroups, _bsGroups, "Name", "NOT Deleted");
         groupsTypeSearch = new DgvTypeSearch (dgvGroups, colGroupsName.Index, lblGroupsTypeSearch);
         dgvGroups.CellMouseUp += DgvGroups_CellMouseUp;
         dgvGroups.CellFormatting += DgvGroups_CellFormatting;

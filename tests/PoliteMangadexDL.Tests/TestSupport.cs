@@ -52,6 +52,25 @@ namespace PoliteMangadexDL.Tests
             }
         }
 
+        /// <summary>
+        /// Answers the next modal dialog of type T while the code under test shows it: fill sets its
+        /// fields, then it closes with the given result.
+        /// </summary>
+        public static IDisposable Answer<T>(DialogResult result, Action<T>? fill = null) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (_, _) =>
+            {
+                if (Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible) is not T form)
+                    return;
+                timer.Stop();
+                fill?.Invoke(form);
+                form.DialogResult = result;
+            };
+            timer.Start();
+            return timer;
+        }
+
         public static object? Call(object o, string name, params object?[] args)
         {
             MethodInfo m = o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
