@@ -74,7 +74,7 @@ namespace PoliteMangadexDL
                 priority = 10,
                 maximum = 1,
                 value = 1,
-                progressText = $"Unfollowing series '{series.name} on MD",
+                progressText = $"Unfollowing series '{series.name}' on MD",
             };
 
             // Same pattern as following: start is reported now, and completion comes only from the

@@ -44,12 +44,20 @@ namespace PoliteMangadexDL.Tests
         }
 
         [Fact]
-        public void CrashIsLoggedBesideTheDatabase()
+        public void UnhandledExceptionIsLoggedReportedAndSetsExitCodeFive()
         {
             string db = TestSupport.NewDbFile();
-            ExceptionLogger.Append(new InvalidOperationException("boom at page 3"));
-            Assert.Contains("boom at page 3", File.ReadAllText(Path.Combine(Path.GetDirectoryName(db), ExceptionLogger.FileName)));
+            var handler = new Thread(() => TestSupport.Call(typeof(Program), "_exceptionHandler", new InvalidOperationException("boom at page 3")));
+            handler.Start();
+            // The report shows on its own thread; close it as the user would.
+            CrashForm? report = null;
+            TestSupport.WaitFor(() => (report = Application.OpenForms.OfType<CrashForm>().FirstOrDefault()) != null);
+            Assert.Contains("boom at page 3", TestSupport.Get<TextBox>(report!, "tbInfo").Text);
+            report!.Invoke((MethodInvoker)report.Close);
+            handler.Join();
 
+            Assert.Contains("boom at page 3", File.ReadAllText(Path.Combine(Path.GetDirectoryName(db), ExceptionLogger.FileName)));
+            Assert.Equal(5, TestSupport.Get<int>(typeof(Program), "_exitCode"));
         }
 
         [Fact]

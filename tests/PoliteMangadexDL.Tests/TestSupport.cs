@@ -27,7 +27,7 @@ namespace PoliteMangadexDL.Tests
         /// </summary>
         public static T Get<T>(object o, string name)
         {
-            for (Type? t = o.GetType(); t != null; t = t.BaseType)
+            for (Type? t = o as Type ?? o.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo? f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
                 if (f != null)
@@ -73,7 +73,7 @@ namespace PoliteMangadexDL.Tests
 
         public static object? Call(object o, string name, params object?[] args)
         {
-            MethodInfo m = o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+            MethodInfo m = (o as Type ?? o.GetType()).GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
                 ?? throw new MissingMethodException(o.GetType().Name, name);
             return m.Invoke(m.IsStatic ? null : o, args);
         }
