@@ -437,8 +437,8 @@ public class DlQueue
     private void _dgv_KeyDown(object? sender, KeyEventArgs e)
     {
         List<DataGridViewRow> rows = _dgv.SelectedRows.Cast<DataGridViewRow>().OrderBy(r => r.Index).ToList();
-        int delta = e.KeyCode is Keys.Add or Keys.Oemplus ? 1 : e.KeyCode is Keys.Subtract or Keys.OemMinus ? -1 : 0;
-        if (delta != 0 && !e.Control && !e.Alt)
+        int delta = MainForm.PriorityKeyDelta(e);
+        if (delta != 0)
         {
             foreach (Database.Series series in rows.Select(_series).GroupBy(s => s.id).Select(g => g.First()))
                 _form.SetSeriesPriority(series, series.priority + delta);
@@ -458,23 +458,7 @@ public class DlQueue
             }
         }
         else if (e.Control && e.KeyCode == Keys.M)
-        {
-            if (rows.Count > 1 && MessageBox.Show($"You have {rows.Count} Chapters selected. Open {rows.Count} tabs?", "Open Browser Tabs",
-                    MessageBoxButtons.YesNo) == DialogResult.No)
-                rows.Clear();
-            foreach (DataGridViewRow row in rows)
-            {
-                try
-                {
-                    Process.Start(new ProcessStartInfo { FileName = _mangadex.GetChapterViewUrl(_chapter(row)), UseShellExecute = true });
-                }
-                catch (Exception ex)
-                {
-                    Log.Append(RTLog.ELevel.ERROR, "Can't launch browser: {0}", ex.Message);
-                    break;
-                }
-            }
-        }
+            MainForm.OpenInBrowser("Chapters", rows.Select(r => _mangadex.GetChapterViewUrl(_chapter(r))).ToList());
         else if (e.Control && e.KeyCode == Keys.S && rows.Count > 0)
         {
             if (_form.Controls.Find("tvMain", true).FirstOrDefault() is TreeView tree)

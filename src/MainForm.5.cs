@@ -364,17 +364,11 @@ namespace PoliteMangadexDL.Forms
       Global.CenterForm( this, form );
       if ( form.ShowDialog() != DialogResult.OK ) return;
 
-      var t = new Theme();
-      t.name = form.name;
       // This is a deep copy, so editing the new theme leaves the source theme's ThemeItems
       // untouched. Only entries present are copied; missing ones keep the indexer default.
-      t.items = new Dictionary<eThemeItems, ThemeItem>();
-      foreach ( var item in Global.theme.items )
-        t.items[item.Key] = new ThemeItem {
-          id = item.Value.id,
-          fg = item.Value.fg,
-          bg = item.Value.bg,
-        };
+      var t = _copyTheme( Global.theme );
+      t.name = form.name;
+      t.readOnly = false;
       _themes[form.name] = t;
 
       // Adding to the combo and setting its Text would otherwise run the change handler and its

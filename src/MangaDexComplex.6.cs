@@ -143,7 +143,7 @@ namespace PoliteMangadexDL {
           // Use defaults
           dbSeries.priority = (seriesIsH) ? Global.settings.newPriH : Global.settings.newPri;
         }
-        if (Global.settings?.renameFolder == true) Global.renameSeriesFolder?.Invoke(dbSeries, dbSeries.showName, seriesIsH);
+        Global.renameSeriesFolder?.Invoke(dbSeries, dbSeries.showName, seriesIsH);
         dbSeries.h = seriesIsH;
         doSave = true;
       }
@@ -182,7 +182,7 @@ namespace PoliteMangadexDL {
             if (!string.IsNullOrWhiteSpace(dbSeries.name) && dbSeries.name != "<unknown>") {
               Log.Append(RTLog.ELevel.WARNING, "Series name '{2}' -> '{3}'", Name, jSeries.id, dbSeries.name, seriesName);
             }
-            if (Global.settings?.renameFolder == true) Global.renameSeriesFolder?.Invoke(dbSeries, seriesName, dbSeries.h);
+            Global.renameSeriesFolder?.Invoke(dbSeries, seriesName, dbSeries.h);
             dbSeries.name = seriesName;
             doSave = true;
           }

@@ -560,6 +560,11 @@ public partial class MainForm : Form
 
     private static void RenameSeriesFolder(Series series, string newName, bool newH)
     {
+        // Folders follow name and H changes only when the user asked for it.
+        if (Global.settings?.renameFolder != true)
+        {
+            return;
+        }
         if (series == null)
         {
             Log.Append(RTLog.ELevel.ERROR, "RenameSeriesFolder: Called with null series, newName is {0}", newName);

@@ -512,7 +512,7 @@ public partial class MainForm : Form
 				{
 					// The flag is toggled rather than copied from the cell, which gives the same
 					// result only because the cell value was just shown to differ.
-					if(Global.settings?.renameFolder == true) Global.renameSeriesFolder?.Invoke(series, series.showName, !series.h);
+					Global.renameSeriesFolder?.Invoke(series, series.showName, !series.h);
 					series.h = !series.h;
 					Global.db?.SaveSeries(series);
 					_dlQueue.UpdateSeries(series);

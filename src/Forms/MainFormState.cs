@@ -212,11 +212,35 @@ public partial class MainForm
         }
     }
 
-    // +/- change the priority of the selected series (F1 help).
+    // +/- on the series or queue grid (F1 help): the priority step, 0 for any other key.
+    internal static int PriorityKeyDelta(KeyEventArgs e) =>
+        e.Control || e.Alt ? 0 : e.KeyCode is Keys.Add or Keys.Oemplus ? 1 : e.KeyCode is Keys.Subtract or Keys.OemMinus ? -1 : 0;
+
+    // Opens each page in the browser, asking first when there are several; stops at the first
+    // launch failure.
+    internal static void OpenInBrowser(string what, List<string> urls)
+    {
+        if (urls.Count > 1 && MessageBox.Show($"You have {urls.Count} {what} selected. Open {urls.Count} tabs?",
+                "Open Browser Tabs", MessageBoxButtons.YesNo) == DialogResult.No)
+            return;
+        foreach (string url in urls)
+        {
+            try
+            {
+                Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
+            }
+            catch (Exception ex)
+            {
+                Log.Append(RTLog.ELevel.ERROR, "Can't launch browser: {0}", ex.Message);
+                break;
+            }
+        }
+    }
+
     private void dgvSeries_KeyDown(object? sender, KeyEventArgs e)
     {
-        int delta = e.KeyCode is Keys.Add or Keys.Oemplus ? 1 : e.KeyCode is Keys.Subtract or Keys.OemMinus ? -1 : 0;
-        if (delta == 0 || e.Control || e.Alt)
+        int delta = PriorityKeyDelta(e);
+        if (delta == 0)
             return;
         foreach (Database.Series series in _selectedSeries())
             SetSeriesPriority(series, series.priority + delta);
@@ -225,21 +249,6 @@ public partial class MainForm
 
     private void menuSeriesViewOnMangadex_Click(object sender, EventArgs e)
     {
-        List<Database.Series> selected = _selectedSeries();
-        if (selected.Count > 1 && MessageBox.Show($"You have {selected.Count} Series selected. Open {selected.Count} tabs?",
-                "Open Browser Tabs", MessageBoxButtons.YesNo) == DialogResult.No)
-            return;
-        foreach (Database.Series series in selected)
-        {
-            try
-            {
-                Process.Start(new ProcessStartInfo { FileName = _mangadex.GetSeriesViewUrl(series), UseShellExecute = true });
-            }
-            catch (Exception ex)
-            {
-                Log.Append(RTLog.ELevel.ERROR, "Can't launch browser: {0}", ex.Message);
-                break;
-            }
-        }
+        OpenInBrowser("Series", _selectedSeries().Select(_mangadex.GetSeriesViewUrl).ToList());
     }
 }

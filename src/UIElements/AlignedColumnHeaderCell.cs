@@ -28,9 +28,8 @@ namespace PoliteMangadexDL.UIElements
 
 			if ((paintParts & DataGridViewPaintParts.ContentForeground) == 0 || formattedValue is not string text)
 				return;
-			Rectangle r = BorderWidths(advancedBorderStyle) is var b
-				? new Rectangle(cellBounds.X + b.Left + 2, cellBounds.Y + b.Top, cellBounds.Width - b.Left - b.Right - 4, cellBounds.Height - b.Top - b.Bottom)
-				: cellBounds;
+			Rectangle b = BorderWidths(advancedBorderStyle);
+			Rectangle r = new Rectangle(cellBounds.X + b.Left + 2, cellBounds.Y + b.Top, cellBounds.Width - b.Left - b.Right - 4, cellBounds.Height - b.Top - b.Bottom);
 			TextRenderer.DrawText(graphics, text, cellStyle.Font, r, cellStyle.ForeColor, Flags(Alignment));
 		}
 
