@@ -44,20 +44,13 @@ namespace PoliteMangadexDL.Tests
         }
 
         [Fact]
-        public void UnhandledExceptionIsLoggedReportedAndSetsExitCodeFive()
+        public void CrashIsLoggedBesideTheDatabase()
         {
+            // The crash handler's first step; the handler itself ends the message loops
+            // (Application.Exit), which would leave later tests in this process without one.
             string db = TestSupport.NewDbFile();
-            var handler = new Thread(() => TestSupport.Call(typeof(Program), "_exceptionHandler", new InvalidOperationException("boom at page 3")));
-            handler.Start();
-            // The report shows on its own thread; close it as the user would.
-            CrashForm? report = null;
-            TestSupport.WaitFor(() => (report = Application.OpenForms.OfType<CrashForm>().FirstOrDefault()) != null);
-            Assert.Contains("boom at page 3", TestSupport.Get<TextBox>(report!, "tbInfo").Text);
-            report!.Invoke((MethodInvoker)report.Close);
-            handler.Join();
-
+            ExceptionLogger.Append(new InvalidOperationException("boom at page 3"));
             Assert.Contains("boom at page 3", File.ReadAllText(Path.Combine(Path.GetDirectoryName(db), ExceptionLogger.FileName)));
-            Assert.Equal(5, TestSupport.Get<int>(typeof(Program), "_exitCode"));
         }
 
         [Fact]

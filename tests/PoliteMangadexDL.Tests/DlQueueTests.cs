@@ -20,7 +20,9 @@ namespace PoliteMangadexDL.Tests
 
         public DlQueueTests()
         {
-            StandIn.NewSettings().Save(Global.db);
+            Settings settings = StandIn.NewSettings();
+            settings.pmdUpdate = settings.showHelpOnce = false;
+            settings.Save(Global.db);
             _dir = Path.Combine(Path.GetDirectoryName(Global.dbFile), "manga");
             Global.db.SaveSeries(new Database.Series { id = Series1, name = "First Light", favorite = true });
             Global.db.SaveSeries(new Database.Series { id = Series2, name = "Second Wind", favorite = true, priority = 2 });
@@ -35,8 +37,10 @@ namespace PoliteMangadexDL.Tests
             Global.db = null;
 
             _form = new MainForm();
-            _ = _form.dgvQueue.Handle;
-            Assert.True(TestSupport.Get<MangaDexBasic>(_form, "_mangadexBasic").Login((_, _) => { }));
+            // Shown, so the site's answers come back on this thread as in the program (a control
+            // without a window runs InvokeIfRequired's work on the caller's thread); Shown logs in.
+            _form.Show();
+            Assert.False(string.IsNullOrEmpty(Global.settings.authToken));
             _queue = TestSupport.Get<DlQueue>(_form, "_dlQueue");
         }
 
@@ -53,6 +57,7 @@ namespace PoliteMangadexDL.Tests
             Assert.True(_queue.AddChapter(Global.db.GetChapter(chapterId)));
             _queue.Start();
             TestSupport.WaitFor(() => !_queue.IsRunning());
+            TestSupport.WaitForIdle(TestSupport.Get<SiteComplex>(_form, "_mangadex"));
         }
 
         private string _status(int row = 0) => (string)_form.dgvQueue.Rows[row].Cells["colDlStatus"].Value;

@@ -20,11 +20,7 @@ namespace PoliteMangadexDL.Tests
             TestSupport.NewDbFile();
             _form = new MainForm();
             Global.settings.pmdUpdate = Global.settings.showHelpOnce = false;
-            Global.settings.username = StandIn.User;
-            Global.settings.password = StandIn.Password;
-            Global.settings.apiKeyName = StandIn.ClientId;
-            Global.settings.apiSecret = StandIn.Secret;
-            Global.settings.delayMin = Global.settings.delayMax = 0;
+            StandIn.LogIn(Global.settings);
             // Shown, as grids make their rows only then; Shown logs in.
             _form.Show();
             Assert.False(string.IsNullOrEmpty(Global.settings.authToken));
@@ -40,8 +36,7 @@ namespace PoliteMangadexDL.Tests
         }
 
         // Nothing queued or in flight, and nothing left to look up.
-        private void _idle() => TestSupport.WaitFor(() => _mangadex.HttpQueueCount() == 0 && Global.db.GetAllFetchItems().Count == 0
-            && !TestSupport.Get<System.ComponentModel.BackgroundWorker>(TestSupport.Get<HttpQueue>(_mangadex, "_httpQueue"), "_worker").IsBusy);
+        private void _idle() => TestSupport.WaitForIdle(_mangadex, () => Global.db.GetAllFetchItems().Count == 0);
 
         private string _follows()
         {
@@ -113,6 +108,7 @@ namespace PoliteMangadexDL.Tests
                 TestSupport.Call(_form, "unfavoriteDeleteSeriesInfoToolStripMenuItem_Click", null, EventArgs.Empty);
             Assert.Null(Global.db.GetSeries(Series1));
             Assert.Single(grid.Rows);
+            _idle();
         }
 
         [Fact]

@@ -11,20 +11,26 @@ namespace PoliteMangadexDL.Tests
         private readonly Settings _settings = StandIn.NewSettings();
         private readonly MangaDexBasic _basic = new();
         private readonly MangaDexComplex _mangadex;
+        private readonly SynchronizationContext? _context = SynchronizationContext.Current;
 
         public SiteTests()
         {
+            // The site's answers come back on this thread, as they come back on the main window's
+            // (WaitFor runs them); from worker threads they would share the database with it.
+            SynchronizationContext.SetSynchronizationContext(TestSupport.PumpedContext.Active = new());
             _mangadex = new MangaDexComplex(new HttpQueue(_basic));
         }
 
         public void Dispose()
         {
             _site.Dispose();
+            TestSupport.PumpedContext.Active = null;
+            SynchronizationContext.SetSynchronizationContext(_context);
             Global.db.Close();
             Global.db = null;
         }
 
-        private void _waitForUnknowns() => TestSupport.WaitFor(() => Global.db.GetAllFetchItems().Count == 0 && _mangadex.HttpQueueCount() == 0);
+        private void _waitForUnknowns() => TestSupport.WaitForIdle(_mangadex, () => Global.db.GetAllFetchItems().Count == 0);
 
         [Fact]
         public void LoginGetsTokensAndAWrongPasswordIsRefused()
@@ -85,7 +91,7 @@ namespace PoliteMangadexDL.Tests
             var series = new Database.Series { id = "aaaa0003-0000-4000-8000-000000000003", name = "Not Followed" };
             _mangadex.FollowSeries(series);
             _mangadex.UnfollowSeries(new Database.Series { id = Series2, name = "Second Wind" });
-            TestSupport.WaitFor(() => _mangadex.HttpQueueCount() == 0 && _site.State().Contains("\"dropped\""));
+            TestSupport.WaitForIdle(_mangadex);
 
             string state = _site.State();
             Assert.Contains("aaaa0003-0000-4000-8000-000000000003", state.Substring(0, state.IndexOf("\"read\"")));

@@ -47,12 +47,18 @@ namespace PoliteMangadexDL.Tests
             Global.progressUpdate = null;
             Global.db = new Database();
             Global.db.Init(Global.dbFile);
-            Global.settings = new Settings(Global.db)
-            {
-                username = User, password = Password, apiKeyName = ClientId, apiSecret = Secret,
-                delayMin = 0, delayMax = 0, lastTime = new DateTime(2026, 1, 1),
-            };
+            Global.settings = LogIn(new Settings(Global.db) { lastTime = new DateTime(2026, 1, 1) });
             return Global.settings;
+        }
+
+        /// <summary>
+        /// The stand-in user's login and no delay between requests, in the given settings.
+        /// </summary>
+        public static Settings LogIn(Settings s)
+        {
+            (s.username, s.password, s.apiKeyName, s.apiSecret) = (User, Password, ClientId, Secret);
+            s.delayMin = s.delayMax = 0;
+            return s;
         }
 
         /// <summary>

@@ -48,7 +48,28 @@ namespace PoliteMangadexDL.Tests
                 if (DateTime.Now > end)
                     throw new TimeoutException("condition not met in time; the log:\n" + Log.log.CopyToClipboard(false));
                 Application.DoEvents();
+                PumpedContext.Active?.Run();
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// A synchronisation context whose posts wait for WaitFor to run them on the test's thread,
+        /// for tests without a window to run them. (xunit wraps the context a test starts with in
+        /// its own, which passes posts on to it.)
+        /// </summary>
+        public sealed class PumpedContext : SynchronizationContext
+        {
+            public static PumpedContext? Active;
+
+            private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object?)> _posts = new();
+
+            public override void Post(SendOrPostCallback d, object? state) => _posts.Enqueue((d, state));
+
+            public void Run()
+            {
+                while (_posts.TryDequeue(out var post))
+                    post.Item1(post.Item2);
             }
         }
 
@@ -69,6 +90,17 @@ namespace PoliteMangadexDL.Tests
             };
             timer.Start();
             return timer;
+        }
+
+        /// <summary>
+        /// Nothing queued or in flight at the site, every answer handled. A test that asks the site
+        /// ends with this: xunit waits at a test's end for the answers it saw asked for, and those
+        /// are handled only while WaitFor runs.
+        /// </summary>
+        public static void WaitForIdle(SiteComplex site, Func<bool>? also = null)
+        {
+            var worker = Get<System.ComponentModel.BackgroundWorker>(Get<HttpQueue>(site, "_httpQueue"), "_worker");
+            WaitFor(() => site.HttpQueueCount() == 0 && !worker.IsBusy && (also?.Invoke() ?? true));
         }
 
         public static object? Call(object o, string name, params object?[] args)
