@@ -177,9 +177,7 @@ namespace PoliteMangadexDL
 				object cur = _bs.Current;
 				// Escapes the text for a DataView LIKE expression: quotes are doubled, and
 				// brackets, '*' and '%' are wrapped in brackets so they match literally.
-				string nameFilter = _tb.Text.Replace("'", "''").Replace("[", "[[]").Replace("]", "[]]");
-				nameFilter = nameFilter.Replace("*", "[*]");
-				nameFilter = nameFilter.Replace("%", "[%]");
+				string nameFilter = System.Text.RegularExpressions.Regex.Replace(_tb.Text.Replace("'", "''"), @"[\[\]*%]", "[$0]");
 
 				var filters = new List<string>();
 				if (!string.IsNullOrWhiteSpace(_dvFilterPfx))

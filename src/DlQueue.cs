@@ -100,7 +100,10 @@ public class DlQueue
     {
         foreach (string id in Global.db.GetSetting("dlqChapters", "").Split(Global.commaChar, StringSplitOptions.RemoveEmptyEntries))
             if (Global.db.GetChapter(id) is Database.Chapter chapter)
+            {
+                chapter.got = false;
                 AddChapter(chapter);
+            }
     }
 
     /// <summary>

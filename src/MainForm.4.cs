@@ -228,7 +228,7 @@ namespace PoliteMangadexDL.Forms
 			// The map starts with every known series. Each one the site reports is removed from
 			// it, so whatever is left at the end is what the site no longer has followed.
 			Dictionary<string, bool>	weFave = series.ToDictionary(s => s.id, s => s.favorite);
-			_mangadex.CheckFavoriteSeries(weFave);
+			_mangadex.CheckFavoriteSeries(weFave, _CheckFavoriteSeries_cb);
 		}
 
 		private void _CheckFavoriteSeries_cb(Database.Series series, object userData)

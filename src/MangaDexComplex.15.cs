@@ -77,14 +77,15 @@ public partial class MangaDexComplex : SiteComplex
 			FetchAuthorInfo(author);
 		GetUnknowns();
 	}
-	public override void CheckFavoriteSeries(object userData)
+	public override void CheckFavoriteSeries(object userData, FavoriteSeries_cb cb)
 	{
 		_cancel = false;
 		FavoriteSeriesState state = new()
 		{
 			userData = userData,
 			pageNo = 1,
-			totalSeries = 0
+			totalSeries = 0,
+			cb = cb
 		};
 		GetRequest request = new()
 		{
@@ -158,6 +159,7 @@ public partial class MangaDexComplex : SiteComplex
 				// Chapters are fetched for each series parsed from the page, whether or not its
 				// data changed; old chapters are included unless settings say otherwise.
 				GetSeriesChapters(series, Global.settings?.getOldChapters ?? true, null, null);
+				state.cb?.Invoke(series, state.userData);
 				++n;
 			}
 		}
@@ -173,6 +175,7 @@ public partial class MangaDexComplex : SiteComplex
 		{
 			Global.progressUpdate?.Invoke(eProgressType.done, request.progressText + ": Done", 0, 0);
 			Log.Append(ELevel.OK, "Done checking metadata on Favorite series - individual chapter/cover checks will take much longer.");
+			state.cb?.Invoke(null, state.userData);
 			return; // done
 		}
 		// The same request object is reused for the next page, so its callback, priority and state

@@ -52,6 +52,7 @@ namespace PoliteMangadexDL
             public int pageNo;
             public object? userData;
             public int totalSeries;
+            public FavoriteSeries_cb? cb;
         }
 
         /// <summary>

@@ -162,9 +162,14 @@ Sorry for the hassle!
 			// The match is made by ordinal process name alone, so any other process with the same
 			// executable name counts as a running instance.
 			Process? existingProcess = Process.GetProcesses()
-			                                  .Where(process => process.Id != currentProcess.Id &&
+			                                  .Where(process =>
+			                                  {
+				                                  // One that exits during the scan throws (Mono) and is no running instance.
+				                                  try { return process.Id != currentProcess.Id &&
 			                                                    process.ProcessName.Equals(currentProcess.ProcessName,
-				                                                    StringComparison.Ordinal)).FirstOrDefault();
+				                                                    StringComparison.Ordinal); }
+				                                  catch (InvalidOperationException) { return false; }
+			                                  }).FirstOrDefault();
 
 			if (existingProcess != null)
 			{

@@ -71,6 +71,7 @@ namespace PoliteMangadexDL
         public delegate void NewChapter_cb(Database.Chapter chapter, object? userData);
         public delegate void AbandonedAuthors_cb(HashSet<Database.Author> deleted);
         public delegate void GenericString_cb(string data, object? userData);
+        public delegate void FavoriteSeries_cb(Database.Series? series, object? userData);
 
         public enum eChapterImageCbStatus
         {
@@ -97,7 +98,7 @@ namespace PoliteMangadexDL
         public abstract void GetNewFavorites(bool dlNew);
         public abstract void GetSeriesInfo(List<Database.Series> series, SeriesInfo_cb cb, bool favorite);
         public abstract void GetSeriesChapters(Database.Series series, bool dlNew, NewChapter_cb cb, object? userData);
-        public abstract void CheckFavoriteSeries(object userData);
+        public abstract void CheckFavoriteSeries(object userData, FavoriteSeries_cb cb);
         public abstract void RecheckKnownGroups(object userData);
         public abstract void RecheckKnownAuthors(object userData);
         public abstract void FollowSeries(Database.Series series);

@@ -384,7 +384,7 @@ public partial class MainForm : Form
         Brush bg;
         if (selected)
         {
-            fg = Global.theme.items[eThemeItems.select].fg;
+            fg = Global.theme[eThemeItems.select].fg;
             bg = new SolidBrush(focused ? Global.theme[eThemeItems.select].bg : Global.theme[eThemeItems.inactSelect].bg);
         }
         else
@@ -796,6 +796,7 @@ public partial class MainForm : Form
         // The list is read on the UI thread; the loop below runs on a worker thread inside one
         // transaction, so a failure leaves every image in place.
         List<Series> series = Global.db.GetAllSeries();
+        _coversRequested.Clear();
 
         int missing = 0;
         int count = 0;

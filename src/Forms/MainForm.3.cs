@@ -387,7 +387,7 @@ public partial class MainForm : Form
 						series.priority.ToString(),
 						series.oneshot,
 						series.h,
-						series.forceName != null,
+						!String.IsNullOrWhiteSpace(series.saveName),
 						series.showName,
 						series.lastUpdate
 					);
@@ -543,9 +543,12 @@ public partial class MainForm : Form
 			// the dialog also unticks it.
 			drv[dtSeriesCustomSave.Ordinal] = !String.IsNullOrWhiteSpace(custName.custom);
 			Global.db?.SaveSeries(series);
-			dgvSeries.RefreshEdit();
 		}
-		else dgvSeries.CancelEdit();
+		// The click's toggle is dropped so the cell shows the stored state (Mono keeps showing it
+		// after CancelEdit while the cell says its edit changed the value).
+		if(dgvSeries[e.ColumnIndex, e.RowIndex] is IDataGridViewEditingCell cell) cell.EditingCellValueChanged = false;
+		dgvSeries.CancelEdit();
+		dgvSeries.InvalidateCell(e.ColumnIndex, e.RowIndex);
 	}
 
 	private void _updateSeriesRow(DataRow row)
@@ -575,7 +578,7 @@ public partial class MainForm : Form
 						series.priority.ToString(),
 						series.oneshot,
 						series.h,
-						series.forceName != null,
+						!String.IsNullOrWhiteSpace(series.saveName),
 						series.showName,
 						series.lastUpdate
 					);

@@ -507,14 +507,14 @@ namespace PoliteMangadexDL.Forms
             // ###### Options: Advanced
             page = tabOptionsAdvanced;
             OptLabel(page, "Wait between requests, minimum (seconds):", 16);
-            udDelayMin = Opt(page, new NumericUpDown { Name = "udDelayMin", Minimum = 1, Maximum = 60, Value = 1 }, 14, width: 60);
+            udDelayMin = Opt(page, new NumericUpDown { Name = "udDelayMin", Minimum = 1, Maximum = 60, Value = 1 }, 14, OptX + 100, 60);
             udDelayMin.ValueChanged += UdMinDelay_ValueChanged;
             OptLabel(page, "Wait between requests, maximum (seconds):", 50);
-            udDelayMax = Opt(page, new NumericUpDown { Name = "udDelayMax", Minimum = 1, Maximum = 60, Value = 1 }, 48, width: 60);
+            udDelayMax = Opt(page, new NumericUpDown { Name = "udDelayMax", Minimum = 1, Maximum = 60, Value = 1 }, 48, OptX + 100, 60);
             udDelayMax.ValueChanged += UdMaxDelay_ValueChanged;
             cbRetryErrors = Opt(page, new CheckBox { Name = "cbRetryErrors", Text = "Retry chapters that failed, up to (times)" }, 86, 20);
             cbRetryErrors.CheckedChanged += cbRetryErrors_CheckedChanged;
-            udRetryTimes = Opt(page, new NumericUpDown { Name = "udRetryTimes", Minimum = 0, Maximum = 100, Value = 10 }, 84, width: 60);
+            udRetryTimes = Opt(page, new NumericUpDown { Name = "udRetryTimes", Minimum = 0, Maximum = 100, Value = 10 }, 84, OptX + 100, 60);
             udRetryTimes.ValueChanged += udRetryTimes_ValueChanged;
             cbJiggleWindow1 = Opt(page, new CheckBox { Name = "cbJiggleWindow1", Text = "Move the window a little when starting" }, 120, 20);
             cbJiggleWindow1.CheckedChanged += cbJiggleWindow1_CheckedChanged;

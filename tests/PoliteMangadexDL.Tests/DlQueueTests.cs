@@ -134,5 +134,25 @@ namespace PoliteMangadexDL.Tests
             _form = new MainForm();
             Assert.Equal([Ch7, Ch1], _form.dgvQueue.Rows.Cast<DataGridViewRow>().Select(r => ((Database.Chapter)r.Cells["chapter"].Value).id));
         }
+
+        [Fact]
+        public void AGotChapterAddedAgainFromTheChapterListIsStillQueuedAfterARestart()
+        {
+            Database.Chapter chapter = Global.db.GetChapter(Ch1);
+            chapter.got = true;
+            Global.db.SaveChapter(chapter);
+            var tree = TestSupport.Get<TreeView>(_form, "tvMain");
+            _ = tree.Handle;
+            tree.SelectedNode = tree.Nodes[1];
+            TestSupport.Call(_form, "SelectSeriesAndChapter", Global.db.GetSeries(Series1), chapter);
+            var chapters = TestSupport.Get<DataGridView>(_form, "dgvChapters");
+            TestSupport.WaitFor(() => chapters.SelectedRows.Count == 1 && chapters.SelectedRows[0].Cells["colChaptersTitle"].Value as string == "Dawn");
+            TestSupport.Call(_form, "menuChaptersAddToQueue_Click", null, EventArgs.Empty);
+            TestSupport.WaitForIdle(TestSupport.Get<SiteComplex>(_form, "_mangadex"));    // the series' cover
+            _form.Dispose();
+
+            _form = new MainForm();
+            Assert.Equal([Ch1], _form.dgvQueue.Rows.Cast<DataGridViewRow>().Select(r => ((Database.Chapter)r.Cells["chapter"].Value).id));
+        }
     }
 }

@@ -112,18 +112,66 @@ namespace PoliteMangadexDL.Tests
         }
 
         [Fact]
-        public void CustomSaveNameCellSetsTheSeriesOwnPattern()
+        public void CustomSaveNameCellSetsTheSeriesOwnPatternAndTheColumnFollowsIt()
         {
             Global.db.SaveSeries(new Database.Series { id = Series1, name = "First", favorite = true });
+            Global.db.SaveSeries(new Database.Series { id = Series2, name = "Second", favorite = true, forceName = "Own Name" });
             var grid = _seriesGrid(Series1);
-            using (TestSupport.Answer<CustomSaveName>(DialogResult.OK, f =>
+            int column = TestSupport.Get<DataGridViewColumn>(_form, "colSeriesCustomSave").Index;
+            int row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Selected).Index;
+            // A click as the grid takes it: the cell toggles in edit mode, then the handler runs.
+            void click(DialogResult result, string pattern)
             {
-                TestSupport.Get<TextBox>(f, "tbPattern").Text = "{%s}\\{c%c}";
-                TestSupport.Call(f, "btnOk_Click", null, EventArgs.Empty);
-            }))
-                TestSupport.Call(_form, "DgvSeries_CellContentClick", grid,
-                    new DataGridViewCellEventArgs(TestSupport.Get<DataGridViewColumn>(_form, "colSeriesCustomSave").Index, 0));
+                grid.CurrentCell = grid.Rows[row].Cells[column];
+                using (TestSupport.Answer<CustomSaveName>(result, f =>
+                {
+                    TestSupport.Get<TextBox>(f, "tbPattern").Text = pattern;
+                    if (result == DialogResult.OK)
+                        TestSupport.Call(f, "btnOk_Click", null, EventArgs.Empty);
+                }))
+                    TestSupport.Call(grid, "OnCellContentClick", new DataGridViewCellEventArgs(column, row));
+                Assert.False(grid.IsCurrentCellInEditMode);
+                // What the cell paints (Mono), not only its value.
+                Assert.Equal(CheckState.Checked, TestSupport.Call(grid.Rows[row].Cells[column], "GetCurrentValue"));
+            }
+            click(DialogResult.OK, "{%s}\\{c%c}");
             Assert.Equal("{%s}\\{c%c}", Global.db.GetSeries(Series1)!.saveName);
+            click(DialogResult.Cancel, "");
+            Assert.Equal("{%s}\\{c%c}", Global.db.GetSeries(Series1)!.saveName);
+
+            TestSupport.Call(_form, "_loadSeriesDgv");
+            Assert.Equal([(Series1, true), (Series2, false)], grid.Rows.Cast<DataGridViewRow>()
+                .Select(r => ((string)((DataRowView)r.DataBoundItem)["Id"], (bool)r.Cells[column].Value)).OrderBy(x => x.Item1));
+        }
+
+        [Fact]
+        public void RecheckAllFavoritesFollowsWhatTheSiteFollowsNow()
+        {
+            foreach (string id in new[] { Series1, Series2, Series3 })
+                Global.db.SaveSeries(new Database.Series { id = id, name = "Series " + id[7], favorite = id != Series3 });
+            _mangadex.UnfollowSeries(Global.db.GetSeries(Series2)!);
+            _mangadex.FollowSeries(Global.db.GetSeries(Series3)!);
+            _idle();
+            using (TestSupport.Answer<Form>(DialogResult.Yes))
+                TestSupport.Call(_form, "menuSeriesRecheckFavorites_Click", null, EventArgs.Empty);
+            _idle();
+            Assert.Equal([true, false, true], new[] { Series1, Series2, Series3 }.Select(id => Global.db.GetSeries(id)!.favorite));
+            Assert.Contains("Favorite Series Check OK: 2 series", Log.log.CopyToClipboard(false));
+        }
+
+        [Fact]
+        public void FilterTextWithBracketsAndWildcardsMatchesThemLiterally()
+        {
+            // Not at the site, with no cover to fetch.
+            Global.db.SaveSeries(new Database.Series { id = "odd1", name = "Odd [One]* 100%", favorite = true, fixedImage = true });
+            Global.db.SaveSeries(new Database.Series { id = "odd2", name = "Odd One 100", favorite = true, fixedImage = true });
+            var grid = _seriesGrid();
+            var filter = TestSupport.Get<TextBox>(_form, "tbFilterSeries");
+            filter.Text = "[One]* 100%";
+            TestSupport.WaitFor(() => grid.Rows.Count == 1);
+            Assert.Equal("Odd [One]* 100%", grid.Rows[0].Cells["colSeriesName"].Value);
+            filter.Text = "a[b]";
+            TestSupport.WaitFor(() => grid.Rows.Count == 0);
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace PoliteMangadexDL.Tests
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (_, _) =>
             {
-                if (Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible) is not T form)
+                if (Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible) is not T form)
                     return;
                 timer.Stop();
                 fill?.Invoke(form);

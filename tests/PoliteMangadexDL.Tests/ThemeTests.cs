@@ -156,6 +156,13 @@ namespace PoliteMangadexDL.Tests
             });
             Assert.Equal(Color.Red, Global.theme[eThemeItems.main].fg);
             Assert.Contains("Mine", Global.db.GetAllThemeNames());
+            // The theme gives no selection colours: the selected tree node is drawn with the fallback.
+            var tree = TestSupport.Get<TreeView>(form, "tvMain");
+            tree.SelectedNode = tree.Nodes[0];
+            using (var bitmap = new Bitmap(200, 20))
+            using (var graphics = Graphics.FromImage(bitmap))
+                TestSupport.Call(form, "tvMain_DrawNode", tree,
+                    new DrawTreeNodeEventArgs(graphics, tree.SelectedNode, new Rectangle(0, 0, 200, 20), TreeNodeStates.Selected));
             TestSupport.Call(form, "_closeDB");
         }
 
