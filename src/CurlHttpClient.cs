@@ -30,6 +30,7 @@ namespace PoliteMangadexDL
         private readonly string _userAgent;
         private readonly string _baseUrl;
         private readonly CurlNative.Easy.DataHandler _writeDelegate;
+        private readonly CurlNative.Easy.DataHandler _headerDelegate;
 
         private static readonly ConcurrentQueue<MemoryStream> _responseStreamBinaryPool = new();
         private static readonly ConcurrentQueue<MemoryStream> _responseStreamTextPool = new();
@@ -52,6 +53,7 @@ namespace PoliteMangadexDL
             CurlNative.Easy.SetOpt(_easy, CURLoption.COOKIEFILE, "");
 
             _writeDelegate = WriteCallbackImpl;
+            _headerDelegate = HeaderCallbackImpl;
         }
 
         private static MemoryStream GetBinaryResponseStream()
@@ -153,6 +155,17 @@ namespace PoliteMangadexDL
             return (nuint)realsize;
         }
 
+        // One header line a call, "Name: value" and its CRLF; the status line and the blank line have no colon.
+        private unsafe nuint HeaderCallbackImpl(IntPtr data, nuint size, nuint nmemb, IntPtr user)
+        {
+            int realsize = (int)size * (int)nmemb;
+            string line = Encoding.ASCII.GetString((byte*)data.ToPointer(), realsize);
+            int colon = line.IndexOf(':');
+            if (colon > 0 && _responseHeadersDict != null)
+                _responseHeadersDict[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+            return (nuint)realsize;
+        }
+
         private (int status, Dictionary<string, string> responseHeaders) ExecuteCurlRequest(
             MemoryStream stream,
             string url,
@@ -226,6 +239,7 @@ namespace PoliteMangadexDL
 
                 // Set response function
                 CurlNative.Easy.SetOpt(_easy, CURLoption.WRITEFUNCTION, _writeDelegate);
+                CurlNative.Easy.SetOpt(_easy, CURLoption.HEADERFUNCTION, _headerDelegate);
 
                 _responseStream = stream;
                 _responseHeadersDict = new(StringComparer.OrdinalIgnoreCase);
@@ -257,7 +271,6 @@ namespace PoliteMangadexDL
 
         public void Dispose()
         {
-            CurlNative.Easy.Cleanup(_easy.DangerousGetHandle());
             if (!_easy.IsInvalid)
                 _easy.Dispose();
             GC.SuppressFinalize(this);

@@ -123,13 +123,13 @@ namespace PoliteMangadexDL {
     public static readonly Dictionary<string, Language> LanguageFullMap = Languages.ToDictionary( l => l.full, l => l );
 
     /// <summary>
-    /// Tries the fixed TimeFormat first, then a culture-dependent general parse. If both fail it
-    /// returns Global.NoTime instead of throwing.
+    /// Tries the fixed TimeFormat (as UTC, given back in local time) first, then a culture-dependent
+    /// general parse. If both fail it returns Global.NoTime instead of throwing.
     /// </summary>
     public static DateTime DateTimeParse( string str ) {
       DateTime res;
       str += " +0";
-      if ( DateTime.TryParseExact( str, TimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out res ) )
+      if ( DateTime.TryParseExact( str, TimeFormat + " z", CultureInfo.InvariantCulture, DateTimeStyles.None, out res ) )
         return res;
       if ( DateTime.TryParse( str, out res ) )
         return res;
@@ -323,9 +323,9 @@ namespace PoliteMangadexDL {
     }
 
     public void Close() {
-      Trim();
       if ( _conn == null )
         return;
+      Trim();
       _conn.Close();
       _conn.Dispose();
       _conn = null;
@@ -564,7 +564,7 @@ namespace PoliteMangadexDL {
     }
     
     public void SaveSeries( Series series, SqliteTransaction? tx = null ) {
-      using var cmd = new SqliteCommand( "UPDATE series SET name=@name, lastUpdate=@lastUpdate, favorite=@favorite, forceName=@forceName, author=@author, artist=@artist, imageName=@imageName, fixedImage=@fixedImage, priority=@priority, h=@h, format=@format, lastCheck=@lastCheck, nameWarn=@nameWarn, oneshot=@oneshot WHERE id=@id; INSERT INTO series ( id, name, lastUpdate, favorite, forceName, author, artist, imageName, priority, h, format, lastCheck, nameWarn, oneshot ) SELECT @id, @name, @lastUpdate, @favorite, @forceName, @author, @artist, @imageName, @priority, @h, @format, @lastCheck, @nameWarn, @oneshot WHERE ( SELECT changes() = 0 )", _conn, tx );
+      using var cmd = new SqliteCommand( "UPDATE series SET name=@name, lastUpdate=@lastUpdate, favorite=@favorite, forceName=@forceName, author=@author, artist=@artist, imageName=@imageName, fixedImage=@fixedImage, priority=@priority, h=@h, format=@format, lastCheck=@lastCheck, nameWarn=@nameWarn, oneshot=@oneshot WHERE id=@id; INSERT INTO series ( id, name, lastUpdate, favorite, forceName, author, artist, imageName, fixedImage, priority, h, format, lastCheck, nameWarn, oneshot ) SELECT @id, @name, @lastUpdate, @favorite, @forceName, @author, @artist, @imageName, @fixedImage, @priority, @h, @format, @lastCheck, @nameWarn, @oneshot WHERE ( SELECT changes() = 0 )", _conn, tx );
 
       cmd.Parameters.AddWithValue("@id", series.id);
       cmd.Parameters.AddWithValue("@name", series.name);

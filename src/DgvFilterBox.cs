@@ -186,7 +186,7 @@ namespace PoliteMangadexDL
 				}
 				if (!string.IsNullOrWhiteSpace(nameFilter))
 				{
-					filters.Add("Name LIKE '%" + nameFilter + "%'");
+					filters.Add(_dvColName + " LIKE '%" + nameFilter + "%'");
 				}
 
 				// With neither a prefix nor any text, the filter becomes empty and every row is

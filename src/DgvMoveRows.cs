@@ -38,11 +38,11 @@ namespace PoliteMangadexDL
 
 		public void Dispose()
 		{
-			// DragLeave is not unhooked here, so that handler stays attached after Dispose.
 			dgv.MouseMove -= _MouseMove;
 			dgv.MouseDown -= _MouseDown;
 			dgv.DragOver -= _DragOver;
 			dgv.DragDrop -= _DragDrop;
+			dgv.DragLeave -= Dgv_DragLeave;
 		}
 
 		private void _MouseMove(object sender, MouseEventArgs e)
@@ -147,16 +147,18 @@ namespace PoliteMangadexDL
 		}
 
 		/// <summary>
-		/// Moves the rows to dropIndex, which is clamped to the range 0 to Rows.Count. Any
-		/// exception is swallowed, which can leave a move half done.
+		/// Moves the rows to dropIndex, which is clamped to the range 0 to Rows.Count, or to the
+		/// uncommitted new row, which stays last. Any exception is swallowed, which can leave a
+		/// move half done.
 		/// </summary>
 		public void MoveRows(DataGridViewRow[] draggedRows0, int dropIndex)
 		{
 			draggedRows = draggedRows0;
 
-			if (dropIndex > dgv.Rows.Count)
+			int end = dgv.NewRowIndex >= 0 ? dgv.NewRowIndex : dgv.Rows.Count;
+			if (dropIndex > end)
 			{
-				dropIndex = dgv.Rows.Count;
+				dropIndex = end;
 			}
 			if (dropIndex < 0)
 			{

@@ -58,6 +58,7 @@ namespace PoliteMangadexDL
 					// class.
 					if (col.SortMode == DataGridViewColumnSortMode.Automatic) // Automatic sorts (and shows glyph), but ignores comparer (for BindingSource grids)
 					{
+						_nativeSortMode[col] = col.SortMode;
 						col.SortMode = DataGridViewColumnSortMode.Programmatic;
 					}
 				}
@@ -216,6 +217,7 @@ namespace PoliteMangadexDL
 		{
 			// When setStandard is true, the column gets the standard comparer for its type. If
 			// that comparer is null, the column is dropped from the sort order.
+			_comparers.Remove(column);
 			ColumnComparer c = setStandard ? _SetStandardComparer(column) : null;
 			// The loop runs over a copy because the list may be changed inside it.
 			foreach (SortColInfo info in _sortCols.ToList())
@@ -571,7 +573,7 @@ namespace PoliteMangadexDL
 
 		private void _dgv_ColumnRemoved(object sender, DataGridViewColumnEventArgs e)
 		{
-			RemoveColumnComparer(e.Column);
+			RemoveColumnComparer(e.Column, false);
 		}
 
 		private void _dgv_ColumnAdded(object sender, DataGridViewColumnEventArgs e)

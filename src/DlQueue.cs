@@ -288,7 +288,7 @@ public class DlQueue
     {
         if (status == SiteComplex.eChapterImageCbStatus.OK)
         {
-            // The values describe this page now. A page that comes again (after an error body) replaces the first.
+            // The values describe this page now.
             if (job == _job && job != null)
             {
                 string name = _name(job, null);

@@ -22,8 +22,8 @@ namespace PoliteMangadexDL {
           System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),
           "PoliteMangadexDL",
           "PMDL.db"));
-      // Null when nothing is found, so callers must handle a missing database.
-      return dbDefault.Exists ? dbDefault.FullName : null;
+      // The default whether or not it exists yet: opening it creates it.
+      return dbDefault.FullName;
     }
   }
 }

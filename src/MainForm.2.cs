@@ -148,63 +148,68 @@ namespace PoliteMangadexDL {
       }
 
       chaptersChangeIgnore++;
-      int selectIdx = -1;
-      bool done = false;
-      // Repeats until a full pass completes without nextChaptersSeries changing mid-fill, so the
-      // grid ends up showing the latest requested series.
-      while (!done) {
-        chaptersSeries = nextChaptersSeries;
+      try {
+        int selectIdx = -1;
+        bool done = false;
+        // Repeats until a full pass completes without nextChaptersSeries changing mid-fill, so the
+        // grid ends up showing the latest requested series.
+        while (!done) {
+          chaptersSeries = nextChaptersSeries;
 
-        // read all chapters before we clear the list, minimizes display time of empty list
-        var chapters = Global.db.GetAllChaptersForSeries(chaptersSeries.id);
-        var idx = 0;
+          // read all chapters before we clear the list, minimizes display time of empty list
+          var chapters = Global.db.GetAllChaptersForSeries(chaptersSeries.id);
+          var idx = 0;
 
-        done = true; // assume success
-        Global.InvokeIfRequired(dgvChapters, delegate {
-          var prev = Global.PauseDgvUpdates(dgvChapters);
+          done = true; // assume success
+          Global.InvokeIfRequired(dgvChapters, delegate {
+            var prev = Global.PauseDgvUpdates(dgvChapters);
 
-          dgvChapters.Rows.Clear();
-          chapterRows.Clear();
-          // Adds all rows in one call, then fills them by index; skipped when there are no
-          // chapters.
-          if (chapters.Count() > 0) dgvChapters.Rows.Add(chapters.Count());
-          foreach (var chapter in chapters) {
-            // A newer series was requested; the partly filled grid is abandoned and the outer loop
-            // reloads.
-            if (chaptersSeries != nextChaptersSeries) {
-              selectIdx = -1;
-              done = false;
-              break;
+            dgvChapters.Rows.Clear();
+            chapterRows.Clear();
+            // Adds all rows in one call, then fills them by index; skipped when there are no
+            // chapters.
+            if (chapters.Count() > 0) dgvChapters.Rows.Add(chapters.Count());
+            foreach (var chapter in chapters) {
+              // A newer series was requested; the partly filled grid is abandoned and the outer loop
+              // reloads.
+              if (chaptersSeries != nextChaptersSeries) {
+                selectIdx = -1;
+                done = false;
+                break;
+              }
+
+              var row = dgvChapters.Rows[idx];
+              chapterRows[chapter.id] = row;
+              _UpdateChaptersRow(row, chapter);
+              if (_loadChapterSelect != null && _loadChapterSelect.id == chapter.id) {
+                selectIdx = idx;
+                splitSeries.Select();
+                splitSeries.ActiveControl = dgvChapters;
+              }
+              ++idx;
             }
+            // Rows were filled in database order, so the multi-column sort runs once after filling;
+            // an abandoned fill leaves rows without a chapter, so it is not sorted.
+            if (done) _chapterSort.SortGrid();
+            Global.ResumeDgvUpdates(dgvChapters, prev);
+          });
+        }
 
-            var row = dgvChapters.Rows[idx];
-            chapterRows[chapter.id] = row;
-            _UpdateChaptersRow(row, chapter);
-            if (_loadChapterSelect != null && _loadChapterSelect.id == chapter.id) {
-              selectIdx = idx;
-              splitSeries.Select();
-              splitSeries.ActiveControl = dgvChapters;
-            }
-            ++idx;
-          }
-          // Rows were filled in database order, so the multi-column sort runs once after filling.
-          _chapterSort.SortGrid();
-          Global.ResumeDgvUpdates(dgvChapters, prev);
-        });
+        nextChaptersSeries = null;
+        _loadChapterSelect = null;
+        // Selection is applied after loading so the chosen chapter becomes the current cell and
+        // takes focus.
+        if (selectIdx >= 0) {
+          Global.InvokeIfRequired(dgvChapters, delegate {
+            dgvChapters.CurrentCell = dgvChapters[colChaptersTitle.Index, selectIdx];
+            dgvChapters.Focus();
+          });
+        }
+      } finally {
+        // Released also when the load throws, so later loads are not locked out.
+        chaptersChangeIgnore--;
+        System.Threading.Monitor.Exit(_loadChapterTimer);
       }
-
-      nextChaptersSeries = null;
-      _loadChapterSelect = null;
-      // Selection is applied after loading so the chosen chapter becomes the current cell and
-      // takes focus.
-      if (selectIdx >= 0) {
-        Global.InvokeIfRequired(dgvChapters, delegate {
-          dgvChapters.CurrentCell = dgvChapters[colChaptersTitle.Index, selectIdx];
-          dgvChapters.Focus();
-        });
-      }
-      chaptersChangeIgnore--;
-      System.Threading.Monitor.Exit(_loadChapterTimer);
     }
 
     private void dgvChapters_Enter(object sender, EventArgs e) {
@@ -235,8 +240,8 @@ namespace PoliteMangadexDL {
         e.Handled = true;
         // Space toggles read on all selected rows, using the current row's state to choose the new
         // value.
-        var read = (bool)dgvChapters.CurrentRow.Cells[colChaptersDone.Index].Value;
-        _markRead(!read);
+        if (dgvChapters.CurrentRow?.Cells[colChaptersDone.Index].Value is bool read)
+          _markRead(!read);
       }
     }
 

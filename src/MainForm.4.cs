@@ -32,7 +32,7 @@ namespace PoliteMangadexDL.Forms
 					// imageId, so a bad download is not kept or fetched from the same id. This
 					// check only runs when limitCovers is set; otherwise the bytes are saved
 					// unchecked.
-					Bitmap	bm = (Bitmap)_imgConverter.ConvertFrom(image);
+					using Bitmap	bm = (Bitmap)_imgConverter.ConvertFrom(image);
 					// Resizing happens only when either side is over the limit. Smaller images
 					// keep their original bytes.
 					if (bm.Height > Global.settings.limitCoversSize || bm.Width > Global.settings.limitCoversSize)

@@ -318,7 +318,14 @@ namespace PoliteMangadexDL.Forms
       if ( _themeHasChanges )
       {
         var res = MessageBox.Show( "Lose changes to current theme?", "Theme Change", MessageBoxButtons.OKCancel );
-        if ( res != DialogResult.OK ) return;
+        if ( res != DialogResult.OK )
+        {
+          // The list shows the theme that stays.
+          _ignoreDgvColorChanged++;
+          cbThemeNames.Text = Global.theme.name;
+          _ignoreDgvColorChanged--;
+          return;
+        }
       }
 
       _ignoreDgvColorChanged++;
@@ -423,9 +430,9 @@ namespace PoliteMangadexDL.Forms
 
       _ignoreDgvColorChanged++;
 
-      // An existing user theme with the same name is replaced.
+      // An existing user theme with the same name is replaced, and keeps its one list entry.
       _themes[t.name] = t;
-      cbThemeNames.Items.Add( t.name );
+      if ( !cbThemeNames.Items.Contains( t.name ) ) cbThemeNames.Items.Add( t.name );
       cbThemeNames.Text = t.name;
       _themeHasChanges = false;
       _setTheme( t.name );

@@ -165,6 +165,7 @@ namespace PoliteMangadexDL {
           if (AuthorsRowMap.TryGetValue(author.id, out row)) {
             Log.Append(RTLog.eLevel.NORMAL, "  Deleting orphaned entry for artist " + author.name);
             dgvAuthors.Rows.Remove(row);
+            AuthorsRowMap.Remove(author.id);
           }
         }
         Global.ResumeDgvUpdates(dgvAuthors, prev);

@@ -121,8 +121,8 @@ namespace PoliteMangadexDL
                         _badServers[server] = System.DateTime.Now;
                         Log.Append(RTLog.ELevel.WARNING, "{0}: Banning {1} for {2}H, switching to main server", request.progressText, server, 6);
                         
-                        // Falls through to the request code below, so the OK callback also runs
-                        // for this failed result before the retry is queued.
+                        // Falls through to the request code below, which queues the retry; the OK
+                        // callback is skipped for this failed result.
                         _fixBadPageUrlServers(state);
                         // fall thru to normal web request
                     }
@@ -145,7 +145,7 @@ namespace PoliteMangadexDL
                 }
             }
 
-            if (state.userCb != null) // if pointer isn't null, call it
+            if (result.success && state.userCb != null) // if pointer isn't null, call it
             {
                 state.userCb(eChapterImageCbStatus.OK, request.value, request.maximum, result.stream, state.format, state.userData);
             }

@@ -50,7 +50,7 @@ public partial class MangaDexComplex : SiteComplex
 			url = fullImageUrl,
 			priority = 10,
 			maximum = 1,
-			value = apiLimit,
+			value = 1,
 			progressText = series.showName + ": new cover image",
 			callback = _GetSeriesCoverImage_cb,
 			userData = state

@@ -188,7 +188,8 @@ namespace PoliteMangadexDL
 
             // Add/update chapter in DB
 
-            bool gotChapter = false;
+            // Known read when the series' read-chapter list has it, so a new chapter is logged as such.
+            bool gotChapter = existingSeries.id != null && _readChapterIds.TryGetValue(existingSeries.id, out var readIds) && readIds.Contains(id);
             bool needChapterSave = false;
             bool loggedInfo = false;
 

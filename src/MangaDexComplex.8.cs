@@ -41,9 +41,9 @@ namespace PoliteMangadexDL
                 return;
             }
 
-            // Starts one year back so any real chapter time replaces it; it is only stored when at
-            // least one chapter parsed.
-            var chapTime = DateTime.Now - TimeSpan.FromDays(365);
+            // Starts at the earliest time so any real chapter time replaces it; it is only stored
+            // when at least one chapter parsed.
+            var chapTime = DateTime.MinValue;
 
             bool done = false;
             foreach (var entry in data.data)

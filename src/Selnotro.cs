@@ -149,6 +149,8 @@ namespace PoliteMangadexDL
                     catch (Exception e)
                     {
                         Log.Append(RTLog.ELevel.ERROR, "Upgrade failed: {0}\r\n Please try from {1} and let the baka selnotro@selnotro.example know", e.Message, BaseUrl);
+                        CurlHttpClient.DiscardBinaryStream(stream);
+                        return true;
                     }
                     CurlHttpClient.DiscardBinaryStream(stream);
 

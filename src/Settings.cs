@@ -221,7 +221,7 @@ namespace PoliteMangadexDL
 				winJiggleMin = 10;
 
 			if (!int.TryParse(db.GetSetting("winJiggleMax", "30"), out winJiggleMax))
-				winJiggleMax = 50;
+				winJiggleMax = 30;
 
 			if (winJiggleMin > winJiggleMax)
 			{
@@ -241,7 +241,7 @@ namespace PoliteMangadexDL
 			limitCovers = db.GetSetting("limitCovers", "yes") == "yes";
 
 			if (!int.TryParse(db.GetSetting("limitCoverSize", "500"), out limitCoversSize))
-				limitCoversSize = 600;
+				limitCoversSize = 500;
 
 			retryErrors = db.GetSetting("retryErrors", "yes") == "yes";
 
@@ -457,12 +457,15 @@ namespace PoliteMangadexDL
 					)
 				);
 
-				// A value another user protected, or one that is corrupt, yields "", so the user
-				// has to enter the credential again. Invalid Base64 throws FormatException, which
-				// this catch does not handle.
+				// A value another user protected, or one that is corrupt or not Base64, yields "",
+				// so the user has to enter the credential again.
 				return decrypted.StartsWith(encPfx) ? decrypted.Substring(encPfx.Length) : "";
 			}
 			catch (CryptographicException)
+			{
+				return "";
+			}
+			catch (FormatException)
 			{
 				return "";
 			}

@@ -53,7 +53,7 @@ namespace PoliteMangadexDL
 
             if (url.StartsWith("file://"))
             {
-                var r = new System.IO.StreamReader(url[7..]);
+                using var r = new System.IO.StreamReader(url[7..]);
                 string h = r.ReadToEnd();
                 return (HttpStatusCode.OK, h);
             }

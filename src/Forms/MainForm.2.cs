@@ -395,10 +395,10 @@ public partial class MainForm : Form
         Font nodeFont = e.Node.NodeFont ?? e.Node.TreeView?.Font;
         // The fill spans the whole tree width so the highlight covers the full row and not only
         // the text.
-        Rectangle rec = new Rectangle(tvMain.Left, e.Bounds.Top, tvMain.Width, e.Bounds.Bottom);
+        Rectangle rec = new Rectangle(tvMain.Left, e.Bounds.Top, tvMain.Width, e.Bounds.Height);
 
-        // The brush is created per draw and is not disposed here.
         e.Graphics.FillRectangle(bg, rec);
+        bg.Dispose();
         TextRenderer.DrawText(e.Graphics, e.Node.Text, nodeFont, e.Bounds, fg, TextFormatFlags.Default);
     }
 
@@ -788,7 +788,11 @@ public partial class MainForm : Form
             return;
         }
 
-        DeleteCovers();
+        DeleteCovers().ContinueWith(t =>
+        {
+            Log.Append(RTLog.ELevel.ERROR, "Deleting covers failed: {0}", t.Exception?.GetBaseException().Message);
+            ProgressUpdate(eProgressType.error, "Deleting covers failed", 0, 0);
+        }, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private Task DeleteCovers()

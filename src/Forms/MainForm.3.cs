@@ -202,9 +202,13 @@ public partial class MainForm : Form
 		NameFormatter fmt = new(null);
 		try
 		{
-			// A blank H name clears the H formatter. The stored hSaveName is left unchanged in
-			// that case, and any error label from before stays as it is.
-			if(String.IsNullOrWhiteSpace(tbHName.Text)) Global.hNameFormatter = null;
+			// A blank H name clears the H formatter and the stored hSaveName; any error label from
+			// before stays as it is.
+			if(String.IsNullOrWhiteSpace(tbHName.Text))
+			{
+				Global.hNameFormatter = null;
+				if(Global.settings != null) Global.settings.hSaveName = "";
+			}
 			else
 			{
 				fmt.Parse(tbHName.Text);

@@ -537,53 +537,56 @@ namespace PoliteMangadexDL.Forms {
 			// Raised for the whole reload so that row adds do not fire
 			// DgvChapters_CellValueChanged and write chapters back to the database.
 			chaptersChangeIgnore++;
-			// avoid corruption (sorry for the race condition...)
-			// and don't show old stuff if new thing is clicked
-			var done = false;
-			// Loops until one pass loads every chapter of the series that is current at that time;
-			// a click on another series mid-load makes the foreach break with done still false, so
-			// the next pass reloads for the new series instead of leaving a mixed list.
-			while (!done) {
-				chaptersSeries = nextChaptersSeries;
-				List<Chapter> chapters = Global.db?.GetAllChaptersForSeries(chaptersSeries.id);
-				Global.InvokeIfRequired(dgvChapters, delegate {
-					_dtChapters.Rows.Clear();
-					chapterRows.Clear();
-					if (chapters != null) {
-						foreach (Chapter chapter in chapters) {
-							if (chaptersSeries != nextChaptersSeries) { // I hate this
-								done = false;
-								break;
+			try {
+				// avoid corruption (sorry for the race condition...)
+				// and don't show old stuff if new thing is clicked
+				var done = false;
+				// Loops until one pass loads every chapter of the series that is current at that time;
+				// a click on another series mid-load makes the foreach break with done still false, so
+				// the next pass reloads for the new series instead of leaving a mixed list.
+				while (!done) {
+					chaptersSeries = nextChaptersSeries;
+					List<Chapter> chapters = Global.db?.GetAllChaptersForSeries(chaptersSeries.id);
+					Global.InvokeIfRequired(dgvChapters, delegate {
+						_dtChapters.Rows.Clear();
+						chapterRows.Clear();
+						if (chapters != null) {
+							foreach (Chapter chapter in chapters) {
+								if (chaptersSeries != nextChaptersSeries) { // I hate this
+									done = false;
+									break;
+								}
+
+								DataRow row = _newChaptersRow(chapter);
+								chapterRows[chapter.id] = row;
 							}
 
-							DataRow row = _newChaptersRow(chapter);
-							chapterRows[chapter.id] = row;
-						}
+							// worked, unless another series was picked meanwhile
+							done = chaptersSeries == nextChaptersSeries;
 
-						// worked
-						done = true;
-
-						if (_loadChapterSelect != null) {
-							if (chapterRows.TryGetValue(_loadChapterSelect.id, out DataRow row)) {
-								splitSeries.Select();
-								splitSeries.ActiveControl = dgvChapters;
-								SetDgvBsRow.To(dgvChapters, row, 2);
-								dgvChapters.Focus();
+							if (done && _loadChapterSelect != null) {
+								if (chapterRows.TryGetValue(_loadChapterSelect.id, out DataRow row)) {
+									splitSeries.Select();
+									splitSeries.ActiveControl = dgvChapters;
+									SetDgvBsRow.To(dgvChapters, row, 2);
+									dgvChapters.Focus();
+								}
+							}
+							else if (done && _bsChapters.Count > 0) {
+								SetDgvBsRow.To(dgvChapters, ((DataRowView)_bsChapters[0]).Row, 2);
 							}
 						}
-						else if (_bsChapters.Count > 0) {
-							SetDgvBsRow.To(dgvChapters, ((DataRowView)_bsChapters[0]).Row, 2);
-						}
-					}
-				});
+					});
+				}
 			}
-
-			nextChaptersSeries = null;
-			_loadChapterSelect = null;
-			chaptersChangeIgnore--;
-			// Exit must pair with the TryEnter above; the early returns before gotLock is true
-			// never reach here.
-			Monitor.Exit(_loadChapterTimer);
+			finally {
+				nextChaptersSeries = null;
+				_loadChapterSelect = null;
+				chaptersChangeIgnore--;
+				// Exit must pair with the TryEnter above, also when the load throws; the early
+				// returns before gotLock is true never reach here.
+				Monitor.Exit(_loadChapterTimer);
+			}
 		}
 
 		private void dgvChapters_Enter(object sender, EventArgs e) {

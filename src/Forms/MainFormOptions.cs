@@ -38,9 +38,9 @@ public partial class MainForm
         }
         // All other languages follow, sorted ordinally by full name and unchecked for title.
         foreach (var lang in langs) {
-            if (!Global.settings.titleLanguages.Contains (lang.abbrev)) {
+            if (Global.settings?.titleLanguages?.Contains (lang.abbrev) != true) {
                 int n = dgvLanguages.Rows.Add ();
-                dgvLanguages [colLangGet.Index, n].Value = Global.settings.getLanguages.Contains (lang.abbrev);
+                dgvLanguages [colLangGet.Index, n].Value = Global.settings?.getLanguages?.Contains (lang.abbrev) == true;
                 dgvLanguages [colLangTitle.Index, n].Value = false;
                 dgvLanguages [colLangAbbrev.Index, n].Value = lang.abbrev;
                 dgvLanguages [colLangFull.Index, n].Value = lang.full;

@@ -110,15 +110,11 @@ public partial class MainForm
     private DataGridViewTextBoxColumn colColorsExample;
 
     /// <summary>
-    /// Opens the database FindDatabase found, or creates the default one under Documents, and
-    /// loads everything that depends on it.
+    /// Opens (or creates) the database FindDatabase found, and loads everything that depends on it.
     /// </summary>
     private void _OpenWithNewDB()
     {
         _closeDB();
-        if (string.IsNullOrEmpty(Global.dbFile))
-            Global.dbFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PoliteMangadexDL", Global.defaultDbFile);
-
         Log.Append(RTLog.ELevel.NORMAL, "Opening database {0}", Global.dbFile);
         Global.db = new Database();
         Global.db.Init(Global.dbFile);

@@ -196,7 +196,7 @@ public partial class MainForm
     /// </summary>
     private void DgvGroups_CellMouseUp (object? sender, DataGridViewCellMouseEventArgs e)
     {
-        if (e.ColumnIndex == colGroupsIgnore.Index)
+        if (e.ColumnIndex == colGroupsIgnore.Index || e.ColumnIndex == colGroupsFake.Index)
             dgvGroups.EndEdit ();
     }
 

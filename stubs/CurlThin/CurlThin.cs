@@ -63,6 +63,7 @@ namespace CurlThin.Enums
         CAINFO = 10065,
         ACCEPT_ENCODING = 10102,
         WRITEFUNCTION = 20011,
+        HEADERFUNCTION = 20079,
     }
 
     public enum CURLINFO
@@ -73,16 +74,20 @@ namespace CurlThin.Enums
 
 namespace CurlThin.SafeHandles
 {
-    // Does not own the handle: CurlNative.Easy.Cleanup is its only free, so Cleanup then Dispose frees once.
+    // Owns the handle: Dispose (or the finalizer) frees it with curl_easy_cleanup.
     public sealed class SafeEasyHandle : SafeHandle
     {
-        public SafeEasyHandle() : base(IntPtr.Zero, false)
+        public SafeEasyHandle() : base(IntPtr.Zero, true)
         {
         }
 
         public override bool IsInvalid => handle == IntPtr.Zero;
 
-        protected override bool ReleaseHandle() => true;
+        protected override bool ReleaseHandle()
+        {
+            CurlNative.Easy.Cleanup(handle);
+            return true;
+        }
     }
 
     // Owns the list; CurlNative.Slist.Append hands ownership to the handle it returns.

@@ -22,8 +22,6 @@ namespace ZetaLongPaths
     public class ZlpFileInfo(string path)
     {
         public string FullName { get; } = Path.GetFullPath(path);
-
-        public bool Exists => File.Exists(FullName);
     }
 
     public static class ZlpPathHelper

@@ -110,6 +110,32 @@ namespace PoliteMangadexDL.Tests
         }
 
         [Fact]
+        public void PagesAMirrorRefusesComeFromTheMainServerAndOnlyImagesAreHandedOn()
+        {
+            // Chapter 7's at-home mirror answers every page with 503.
+            Assert.True(_basic.Login((_, _) => { }));
+            var got = new List<(SiteComplex.eChapterImageCbStatus, int, bool)>();
+            var chapter = new Database.Chapter { id = "eeee0004-0000-4000-8000-000000000004", series = Series2 };
+            _mangadex.GetChapterPages(chapter, new NameFormatter.ValuesDict(),
+                (status, page, _, stream, _, _) => got.Add((status, page, stream!.ToArray().Take(4).SequenceEqual(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }))), null);
+            TestSupport.WaitFor(() => got.Any(g => g.Item1 == SiteComplex.eChapterImageCbStatus.DONE));
+            TestSupport.WaitFor(() => _site.State().Contains(chapter.id));
+            TestSupport.WaitForIdle(_mangadex);
+
+            var ok = SiteComplex.eChapterImageCbStatus.OK;
+            Assert.Equal([(ok, 1, true), (ok, 2, true), (ok, 3, true), (SiteComplex.eChapterImageCbStatus.DONE, 0, false)], got);
+        }
+
+        [Fact]
+        public void ResponseHeadersComeBackWithTheResponse()
+        {
+            using var client = new CurlHttpClient("test", _site.Url);
+            var (status, _, headers) = client.DoGetAndPostLibCurl(_site.Url + "/_state", "");
+            Assert.Equal(200, status);
+            Assert.StartsWith("application/json", headers["Content-Type"]);
+        }
+
+        [Fact]
         public void GroupMissingFromABatchIsMarkedDeleted()
         {
             var known = new Database.Group { id = "bbbb0001-0000-4000-8000-000000000001", name = "<unknown>" };
