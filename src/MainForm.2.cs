@@ -149,7 +149,7 @@ namespace PoliteMangadexDL {
 
       chaptersChangeIgnore++;
       try {
-        int selectIdx = -1;
+        DataGridViewRow selectRow = null;
         bool done = false;
         // Repeats until a full pass completes without nextChaptersSeries changing mid-fill, so the
         // grid ends up showing the latest requested series.
@@ -173,7 +173,7 @@ namespace PoliteMangadexDL {
               // A newer series was requested; the partly filled grid is abandoned and the outer loop
               // reloads.
               if (chaptersSeries != nextChaptersSeries) {
-                selectIdx = -1;
+                selectRow = null;
                 done = false;
                 break;
               }
@@ -182,7 +182,7 @@ namespace PoliteMangadexDL {
               chapterRows[chapter.id] = row;
               _UpdateChaptersRow(row, chapter);
               if (_loadChapterSelect != null && _loadChapterSelect.id == chapter.id) {
-                selectIdx = idx;
+                selectRow = row;
                 splitSeries.Select();
                 splitSeries.ActiveControl = dgvChapters;
               }
@@ -197,11 +197,11 @@ namespace PoliteMangadexDL {
 
         nextChaptersSeries = null;
         _loadChapterSelect = null;
-        // Selection is applied after loading so the chosen chapter becomes the current cell and
-        // takes focus.
-        if (selectIdx >= 0) {
+        // Selection is applied after loading (and sorting, which moves rows) so the chosen chapter
+        // becomes the current cell and takes focus.
+        if (selectRow != null) {
           Global.InvokeIfRequired(dgvChapters, delegate {
-            dgvChapters.CurrentCell = dgvChapters[colChaptersTitle.Index, selectIdx];
+            dgvChapters.CurrentCell = selectRow.Cells[colChaptersTitle.Index];
             dgvChapters.Focus();
           });
         }
