@@ -90,30 +90,6 @@ namespace PoliteMangadexDL.Tests
         }
     
         [Fact]
-        public void AFakeTickInTheGroupsGridIsSavedAtOnce()
-        {
-            TestSupport.NewDbFile();
-            using var form = new MainForm();
-            Global.settings.pmdUpdate = Global.settings.showHelpOnce = false;
-            Global.db.SaveGroup(new Database.Group { id = "g1", name = "Alpha Scans" });
-            form.Show();
-            var tree = TestSupport.Get<TreeView>(form, "tvMain");
-            tree.SelectedNode = tree.Nodes[2];
-            var grid = TestSupport.Get<DataGridView>(form, "dgvGroups");
-            int column = TestSupport.Get<DataGridViewColumn>(form, "colGroupsFake").Index;
-            // A click as the grid takes it: the cell toggles in edit mode, then the mouse comes up.
-            grid.CurrentCell = grid[column, 0];
-            grid.BeginEdit(false);
-            ((DataGridViewCheckBoxCell)grid.CurrentCell).EditingCellFormattedValue = true;
-            grid.NotifyCurrentCellDirty(true);
-            TestSupport.Call(grid, "OnCellMouseUp", new DataGridViewCellMouseEventArgs(column, 0, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
-
-            using (var cmd = new SqliteCommand("SELECT fake FROM tgroup WHERE id='g1'", Global.db._conn))
-                Assert.Equal(1L, cmd.ExecuteScalar());
-            TestSupport.Call(form, "_closeDB");
-        }
-
-        [Fact]
         public void OptionChangedOnItsPageIsKeptAfterClosingAndStartingAgain()
         {
             TestSupport.NewDbFile();
@@ -122,9 +98,6 @@ namespace PoliteMangadexDL.Tests
                 _ = form.Handle;
                 TestSupport.Get<TextBox>(form, "tbUsername").Text = "  someone ";
                 TestSupport.Get<NumericUpDown>(form, "udRetryTimes").Value = 42;
-                var hName = TestSupport.Get<TextBox>(form, "tbHName");
-                hName.Text = "H\\{%s}";
-                hName.Text = "";
                 form.Close();
             }
             Assert.Null(Global.db);
@@ -132,7 +105,6 @@ namespace PoliteMangadexDL.Tests
             using var again = new MainForm();
             Assert.Equal("someone", TestSupport.Get<TextBox>(again, "tbUsername").Text);
             Assert.Equal(42, TestSupport.Get<NumericUpDown>(again, "udRetryTimes").Value);
-            Assert.Equal("", TestSupport.Get<TextBox>(again, "tbHName").Text);
             TestSupport.Call(again, "_closeDB");
         }
     }

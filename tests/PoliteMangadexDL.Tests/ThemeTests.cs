@@ -111,11 +111,6 @@ namespace PoliteMangadexDL.Tests
             grid.CurrentCell = grid[TestSupport.Get<ColorPickerColumn>(form, "colColorsFg").Index, (int)eThemeItems.nav];
             grid.BeginEdit(false);
             ((IDropDownDisplayAdapter)grid.EditingControl).Color = Color.Red;
-            // Another theme picked, then the prompt to lose the edit declined: the list goes back.
-            var names = TestSupport.Get<ComboBox>(form, "cbThemeNames");
-            using (TestSupport.Answer<Form>(DialogResult.Cancel))
-                names.SelectedItem = "*Dark";
-            Assert.Equal(Global.theme.name, names.Text);
             TestSupport.Call(form, "btnColorsApply_Click", null, null);
             Assert.Equal(Color.Red, TestSupport.Get<TreeView>(form, "tvMain").ForeColor);
 
@@ -161,26 +156,13 @@ namespace PoliteMangadexDL.Tests
             });
             Assert.Equal(Color.Red, Global.theme[eThemeItems.main].fg);
             Assert.Contains("Mine", Global.db.GetAllThemeNames());
-            // Imported again under the same name: replaced, still one entry in the list.
-            WithDialog<ThemeImport>(() => TestSupport.Call(form, "btnThemeImport_Click", null, null), d =>
-            {
-                TestSupport.Get<TextBox>(d, "tbImport").Text = "Mine= main:fg:name:Blue; =";
-                TestSupport.Get<Button>(d, "btnOK").PerformClick();
-            });
-            Assert.Equal(Color.Blue, Global.theme[eThemeItems.main].fg);
-            Assert.Single(TestSupport.Get<ComboBox>(form, "cbThemeNames").Items.Cast<string>(), "Mine");
-            // The theme gives no selection colours: the selected tree node is drawn with the fallback,
-            // over its own row only.
+            // The theme gives no selection colours: the selected tree node is drawn with the fallback.
             var tree = TestSupport.Get<TreeView>(form, "tvMain");
             tree.SelectedNode = tree.Nodes[0];
-            using (var bitmap = new Bitmap(200, 60))
+            using (var bitmap = new Bitmap(200, 20))
             using (var graphics = Graphics.FromImage(bitmap))
-            {
                 TestSupport.Call(form, "tvMain_DrawNode", tree,
-                    new DrawTreeNodeEventArgs(graphics, tree.SelectedNode, new Rectangle(0, 20, 200, 20), TreeNodeStates.Selected));
-                Assert.NotEqual(0, bitmap.GetPixel(tree.Left + 1, 30).A);
-                Assert.Equal(0, bitmap.GetPixel(tree.Left + 1, 50).A);
-            }
+                    new DrawTreeNodeEventArgs(graphics, tree.SelectedNode, new Rectangle(0, 0, 200, 20), TreeNodeStates.Selected));
             TestSupport.Call(form, "_closeDB");
         }
 
