@@ -189,7 +189,8 @@ namespace PoliteMangadexDL
             // Add/update chapter in DB
 
             // Known read when the series' read-chapter list has it, so a new chapter is logged as such.
-            bool gotChapter = existingSeries.id != null && _readChapterIds.TryGetValue(existingSeries.id, out var readIds) && readIds.Contains(id);
+            bool knownRead = existingSeries.id != null && _readChapterIds.TryGetValue(existingSeries.id, out var readIds) && readIds.Contains(id);
+            bool gotChapter = knownRead;
             bool needChapterSave = false;
             bool loggedInfo = false;
 
@@ -213,7 +214,7 @@ namespace PoliteMangadexDL
             gotChapter = existingChapter.got;
 
             // If we know it's read already, don't download
-            if (!gotChapter && existingSeries.id != null && _readChapterIds.TryGetValue(existingSeries.id, out var mangaRows) && mangaRows.Contains(id))
+            if (!gotChapter && knownRead)
             {
                 gotChapter = true;
             }
