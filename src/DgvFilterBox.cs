@@ -26,7 +26,7 @@ namespace PoliteMangadexDL
 		readonly string _dvColName;
 
 		public delegate bool ShowRowTest(string filter, DataGridViewRow row);
-		private System.Threading.Timer _next;
+		private System.Threading.Timer _filterTimer;
 		private const int SEARCH_DELAY_MS = 500;
 		private DataGridViewAutoSizeColumnMode[] _normStates;
 		private DataGridViewCell _cell;
@@ -42,7 +42,7 @@ namespace PoliteMangadexDL
 			_dgvTest = test;
 			_normStates = Global.GetNormalDgvColumnStates(dgv);
 			// No due time is given, so the timer stays idle until the first TextChanged arms it.
-			_next = new System.Threading.Timer(_nextCb);
+			_filterTimer = new System.Threading.Timer(_filterTimerCb);
 			constructorCommon();
 		}
 
@@ -55,7 +55,7 @@ namespace PoliteMangadexDL
 			_bs = bs;
 			_dvColName = colName;
 			_dvFilterPfx = filterPfx;
-			_next = new System.Threading.Timer(_nextCb);
+			_filterTimer = new System.Threading.Timer(_filterTimerCb);
 			constructorCommon();
 			// The base filter is put (back) on the view: binding the view to a BindingSource clears
 			// its RowFilter under Mono.
@@ -78,7 +78,7 @@ namespace PoliteMangadexDL
 		/// Runs on a thread-pool thread, so all control access is marshalled to the text box's
 		/// thread.
 		/// </summary>
-		private void _nextCb(object dummy)
+		private void _filterTimerCb(object state)
 		{
 			Global.InvokeIfRequired(_tb, delegate
 			{
@@ -217,7 +217,7 @@ namespace PoliteMangadexDL
 		{
 			// A period of 0 makes the timer fire once; each change pushes the due time back by the
 			// full delay.
-			_next.Change(SEARCH_DELAY_MS, 0);
+			_filterTimer.Change(SEARCH_DELAY_MS, 0);
 		}
 	}
 }

@@ -151,9 +151,9 @@ namespace PoliteMangadexDL
 		/// uncommitted new row, which stays last. Any exception is swallowed, which can leave a
 		/// move half done.
 		/// </summary>
-		public void MoveRows(DataGridViewRow[] draggedRows0, int dropIndex)
+		public void MoveRows(DataGridViewRow[] rows, int dropIndex)
 		{
-			draggedRows = draggedRows0;
+			draggedRows = rows;
 
 			int end = dgv.NewRowIndex >= 0 ? dgv.NewRowIndex : dgv.Rows.Count;
 			if (dropIndex > end)
@@ -165,7 +165,7 @@ namespace PoliteMangadexDL
 				dropIndex = 0;
 			}
 
-			if (draggedRows0 == null)
+			if (rows == null)
 			{
 				return;
 			}
@@ -173,7 +173,7 @@ namespace PoliteMangadexDL
 			try
 			{
 				// Remove rows being dragged
-				foreach (DataGridViewRow r in draggedRows0)
+				foreach (DataGridViewRow r in rows)
 				{
 					// Each removed row above the drop point shifts the target up by one. For
 					// example, moving rows 1 and 2 to index 5 inserts them at 3.
@@ -183,14 +183,14 @@ namespace PoliteMangadexDL
 					}
 					dgv.Rows.Remove(r);
 				}
-				dgv.Rows.InsertRange(dropIndex, draggedRows0);
+				dgv.Rows.InsertRange(dropIndex, rows);
 				dgv.ClearSelection();
 				dgv.CurrentCell = dgv[0, dropIndex]; // To avoid measuring all rows
-				for (int o = 0; o < draggedRows0.Length; o++)
+				for (int o = 0; o < rows.Length; o++)
 				{
 					dgv.Rows[o + dropIndex].Selected = true;
 				}
-				cb?.Invoke(draggedRows0);
+				cb?.Invoke(rows);
 			}
 			catch (Exception)
 			{

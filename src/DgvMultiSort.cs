@@ -389,11 +389,11 @@ namespace PoliteMangadexDL
 		#region Private
 		private class RowComparer : System.Collections.IComparer
 		{
-			private DgvMultiSort uo;
+			private DgvMultiSort _owner;
 
 			public RowComparer(DgvMultiSort owner)
 			{
-				uo = owner;
+				_owner = owner;
 			}
 
 			int System.Collections.IComparer.Compare(object o1, object o2)
@@ -402,7 +402,7 @@ namespace PoliteMangadexDL
 				{
 					return 0;
 				}
-				return uo.CompareRows((DataGridViewRow)o1, (DataGridViewRow)o2);
+				return _owner.CompareRows((DataGridViewRow)o1, (DataGridViewRow)o2);
 			}
 		}
 
@@ -426,7 +426,7 @@ namespace PoliteMangadexDL
 			else
 			{
 				List<string> l = new List<string>();
-				List<bool?> reverseTextSortOrder = new List<bool?>();
+				List<bool?> namedColAscending = new List<bool?>();
 				string sel, colName;
 				foreach (SortColInfo info in _sortCols)
 				{
@@ -435,12 +435,12 @@ namespace PoliteMangadexDL
 					{
 						// Columns with an explicit source name record their direction so the glyph
 						// can be set again after Sort. Setting Sort may reset it.
-						reverseTextSortOrder.Add(info.ascending);
+						namedColAscending.Add(info.ascending);
 					}
 					else
 					{
 						colName = info.col.DataPropertyName;
-						reverseTextSortOrder.Add(null);
+						namedColAscending.Add(null);
 					}
 					// For example, a Name column descending followed by a Date column ascending
 					// gives "Name DESC, Date ASC".
@@ -450,9 +450,9 @@ namespace PoliteMangadexDL
 				object cur = _bs.Current;
 				_bs.Sort = string.Join(", ", l);
 
-				if (reverseTextSortOrder.Count > 0 && reverseTextSortOrder[0] != null)
+				if (namedColAscending.Count > 0 && namedColAscending[0] != null)
 				{
-					_sortCols[0].col.HeaderCell.SortGlyphDirection = (bool)reverseTextSortOrder[0] ? SortOrder.Ascending : SortOrder.Descending;
+					_sortCols[0].col.HeaderCell.SortGlyphDirection = (bool)namedColAscending[0] ? SortOrder.Ascending : SortOrder.Descending;
 				}
 
 				// The same row is selected again after sorting, if it is still present.

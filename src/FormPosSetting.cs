@@ -15,7 +15,7 @@ namespace PoliteMangadexDL
 		public Point Location { get; set; } = new Point(Unset, Unset);
 		public Size Size { get; set; } = new Size(Unset, Unset);
 
-		private static readonly Random _r = new Random();
+		private static readonly Random _random = new Random();
 
 		/// <summary>
 		/// Restores the window at its saved place and size, at least minWidth x minHeight and kept
@@ -33,7 +33,7 @@ namespace PoliteMangadexDL
 			{
 				int min = Math.Max(0, Global.settings.winJiggleMin);
 				int max = Math.Max(min, Global.settings.winJiggleMax);
-				loc.Offset(_r.Next(min, max + 1) * (_r.Next(2) * 2 - 1), _r.Next(min, max + 1) * (_r.Next(2) * 2 - 1));
+				loc.Offset(_random.Next(min, max + 1) * (_random.Next(2) * 2 - 1), _random.Next(min, max + 1) * (_random.Next(2) * 2 - 1));
 			}
 
 			Rectangle area = Screen.GetWorkingArea(loc);

@@ -55,9 +55,9 @@ namespace PoliteMangadexDL.Forms
 			// only through the UI thread.
 			Global.InvokeIfRequired(tabs, () => 
 			{
-				if (tabs.SelectedIndex == 1 && chaptersSeries != null && series.id == chaptersSeries.id)
+				if (tabs.SelectedIndex == (int)eTabs.Series && chaptersSeries != null && series.id == chaptersSeries.id)
 					LoadCover();
-				else if (tabs.SelectedIndex == 0)
+				else if (tabs.SelectedIndex == (int)eTabs.DLQueue)
 				{
 					var rows = dgvQueue.SelectedRows;
 					if (rows.Count>0)
@@ -238,14 +238,14 @@ namespace PoliteMangadexDL.Forms
 			{
 				// found it
 				_seriesCount ++;
-				// Despite its name, notFave holds the stored favorite flag. A false value means a
+				// wasFavorite is the stored favorite flag. A false value means a
 				// series the site follows that is not yet a favourite here.
-				if (weFave.TryGetValue(series.id, out var notFave))
+				if (weFave.TryGetValue(series.id, out var wasFavorite))
 				{
 					// it was found, so remove it from our potential 'mark for unfollow' list
 					weFave.Remove(series.id);
 
-					if (!notFave)
+					if (!wasFavorite)
 					{
 						Log.Append(RTLog.ELevel.NORMAL, "Favorited:      {0}", series.showName);
 						Global.db.SaveSeries(series);
@@ -313,7 +313,7 @@ namespace PoliteMangadexDL.Forms
 
 			foreach (var url in f.tbUrls.Text.Split(Global.clrfChar, StringSplitOptions.RemoveEmptyEntries))
 			{
-				// Links to the .com domain are rewritten to .org before reGeriesId is matched.
+				// Links to the .com domain are rewritten to .org before reSeriesId is matched.
 				var	u = url.Trim().Replace(".com/", ".org/");
 				if (string.IsNullOrWhiteSpace(u))
 				{

@@ -272,10 +272,10 @@ namespace PoliteMangadexDL.Forms
         else if ( type == typeof( TextProgressBar ) )
         {
           var prog = (TextProgressBar)control;
-          prog.ActiveTextColor = new SolidBrush( Global.theme[ eThemeItems.progDone ].fg );
-          prog.InactiveTextColor = new SolidBrush( Global.theme[ eThemeItems.progNone ].fg );
-          prog.ActiveBackColor = new SolidBrush( Global.theme[ eThemeItems.progDone ].bg );
-          prog.InactiveBackColor = new SolidBrush( Global.theme[ eThemeItems.progNone ].bg );
+          prog.ActiveTextBrush = new SolidBrush( Global.theme[ eThemeItems.progDone ].fg );
+          prog.InactiveTextBrush = new SolidBrush( Global.theme[ eThemeItems.progNone ].fg );
+          prog.ActiveBackBrush = new SolidBrush( Global.theme[ eThemeItems.progDone ].bg );
+          prog.InactiveBackBrush = new SolidBrush( Global.theme[ eThemeItems.progNone ].bg );
         }
         else if ( type == typeof( ComboBox ) )
         {

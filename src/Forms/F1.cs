@@ -21,7 +21,7 @@ namespace PoliteMangadexDL.Forms
         private static readonly F1Line BlankLine = new(false, "", "");
         private Font boldFont;
 
-        private static readonly List<F1Line> DLQLines =
+        private static readonly List<F1Line> QueueLines =
         [
             new(true, "General Functions",  ""),
             new(false, "F5",                "Find new chapters (and download if set in Options)"),
@@ -40,7 +40,7 @@ namespace PoliteMangadexDL.Forms
             new(false, "Ctrl-M", "View selected chapter(s) at MD in your browser"),
             new(false, "Ctrl-S", "Go to (first) selected chapter in Known Series tab")
         ];
-        private static readonly List<F1Line> DLQSeries =
+        private static readonly List<F1Line> SeriesLines =
         [
             new(true, "Search",             ""),
             new(false, "(just start typing)", "finds the series that *starts* with what you typed"),
@@ -57,12 +57,12 @@ namespace PoliteMangadexDL.Forms
             new(false, "Ins", "Favorite selected series"),
             new(false, "Ctrl-Del", "Unfavorite and forget selected series (and their chapters)")
         ];
-        private static readonly List<F1Line> DLQGroups =
+        private static readonly List<F1Line> GroupsLines =
         [
             new(true, "Selected Groups",    ""),
             new(false, "Ctrl-M", "View group pages at MD in your browser")
         ];
-        private static readonly List<F1Line> DLQAuthors =
+        private static readonly List<F1Line> AuthorsLines =
         [
             new(true, "Selected Author/Artists", ""),
             new(false, "Ctrl-M", "View Author/Artist pages at MD in your browser")
@@ -73,10 +73,10 @@ namespace PoliteMangadexDL.Forms
         /// </summary>
         private static readonly F1Tab[] tabs =
         [
-            new("Download Queue", DLQLines),
-            new("Known Series", DLQSeries),
-            new("Translation Groups", DLQGroups),
-            new("Authors/Artists", DLQAuthors)
+            new("Download Queue", QueueLines),
+            new("Known Series", SeriesLines),
+            new("Translation Groups", GroupsLines),
+            new("Authors/Artists", AuthorsLines)
         ];
         /// <summary>
         /// Each value is an index into tabs, so reordering tabs means updating this map too.
@@ -128,9 +128,9 @@ namespace PoliteMangadexDL.Forms
             // highlighted.
             dgvF1.DefaultCellStyle.SelectionForeColor = dgvF1.DefaultCellStyle.ForeColor;
             dgvF1.DefaultCellStyle.SelectionBackColor = dgvF1.DefaultCellStyle.BackColor;
-            // The widths returned here must be passed back to ResumeDgvUpdates once the rows are
+            // The auto-size modes returned here must be passed back to ResumeDgvUpdates once the rows are
             // rebuilt.
-            var widths = Global.PauseDgvUpdates(dgvF1);
+            var autoSizeModes = Global.PauseDgvUpdates(dgvF1);
             dgvF1.Rows.Clear();
             foreach (var line in lines)
             {
@@ -143,7 +143,7 @@ namespace PoliteMangadexDL.Forms
                 row.Cells[1].Value = line.function;
                 if (line.bold) row.DefaultCellStyle.Font = boldFont;
             }
-            Global.ResumeDgvUpdates(dgvF1, widths);
+            Global.ResumeDgvUpdates(dgvF1, autoSizeModes);
         }
 
         private void F1_FormClosing(object sender, FormClosingEventArgs e)

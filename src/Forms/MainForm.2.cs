@@ -414,7 +414,7 @@ public partial class MainForm : Form
 
     private void tabs_SelectedIndexChanged(object sender, EventArgs e)
     {
-        bool showDlButtons = (tabs.SelectedIndex == 0);
+        bool showDlButtons = (tabs.SelectedIndex == (int)eTabs.DLQueue);
         btnFindNew.Visible = showDlButtons;
         btnDlClear.Visible = showDlButtons;
         btnDownload.Visible = showDlButtons;
@@ -580,10 +580,10 @@ public partial class MainForm : Form
             // Rebuilds the folder path the series has now, from its current name and H flag; the
             // rename only works if this matches the path used when saving.
             string sourceSubDir = Global.SanitizeFilename(formatter?.Format(values, NameFormatter.notPageIgnore))?.Trim();
-            ZetaLongPaths.ZlpDirectoryInfo sourceParentZ = ZetaLongPaths.ZlpPathHelper.CombineDirectory(sourceParentDir, sourceSubDir);
+            ZetaLongPaths.ZlpDirectoryInfo sourceDirZ = ZetaLongPaths.ZlpPathHelper.CombineDirectory(sourceParentDir, sourceSubDir);
             // The formatted name can hold a path below the series folder, so the parent of the
             // combined path is the series directory that gets moved.
-            var sourceDir = sourceParentZ.Parent;
+            var sourceDir = sourceDirZ.Parent;
 
             // Nothing to do
             if (!sourceDir.Exists) 

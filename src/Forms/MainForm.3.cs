@@ -15,7 +15,7 @@ namespace PoliteMangadexDL.Forms;
 
 public partial class MainForm : Form
 {
-	private void _scheduleCb(object dummy)
+	private void _scheduleCb(object state)
 	{
 		if(Global.db == null) return;
 		// The pending time is cleared first so that no second check is shown as scheduled while
@@ -646,7 +646,7 @@ public partial class MainForm : Form
 
 		LoadCover();
 	}
-	private void _loadChapterCb(Object? dummy)
+	private void _loadChapterCb(Object? state)
 		{LoadChapters();}
 
 	private void LoadCover()

@@ -292,7 +292,7 @@ namespace PoliteMangadexDL.Forms {
 				return;
 			}
 
-			((MangaDexComplex)(object)_mangadex).ClearDbFetchItems();
+			((MangaDexComplex)_mangadex).ClearDbFetchItems();
 			_mangadex.FindAbandonedAuthors(null, deletedCb);
 		}
 
@@ -365,7 +365,7 @@ namespace PoliteMangadexDL.Forms {
 			dgvChapters.DataSource = _bsChapters;
 
 			// DataGridViewColumn/bool is asc vs desc
-			var initialSortOrder2 = new List<KeyValuePair<DataGridViewColumn, bool>> {
+			var initialSortOrder = new List<KeyValuePair<DataGridViewColumn, bool>> {
 				new(colChaptersVol, false), // desc
 				new(colChaptersChap, false), // desc
 				new(colChaptersTime, false) // desc
@@ -377,7 +377,7 @@ namespace PoliteMangadexDL.Forms {
 			};
 
 			_sortChapters = new DgvMultiSort(dgvChapters, _bsChapters, replaceColumn);
-			_sortChapters.SetSortOrder(initialSortOrder2);
+			_sortChapters.SetSortOrder(initialSortOrder);
 			// The key has a trailing space, so this entry does not match the plain column name;
 			// the sort target for Chap rests on how DgvMultiSort uses this map.
 			UIElements.AlignedColumnHeaderCell.CenterDgvCbCols(dgvChapters, true, true);
@@ -475,13 +475,12 @@ namespace PoliteMangadexDL.Forms {
 		private DataRow _newChaptersRow(Chapter chapter) {
 			Group group = Global.db?.GetGroup(chapter.group);
 			string strGroup = group == null ? "<unknown>" : group.name;
-			DataRow row = _dtChapters.Rows.Add(chapter, chapter.got,
+			return _dtChapters.Rows.Add(chapter, chapter.got,
 				chapter.volume, StringToDoubleForSort.Parse(chapter.volume),
 				chapter.chapter, StringToDoubleForSort.Parse(chapter.chapter),
 				chapter.language,
 				chapter.title, strGroup, chapter.time
 			);
-			return row;
 		}
 
 		private void _UpdateChaptersRow(DataRow row, Chapter chapter) {

@@ -22,7 +22,7 @@ public partial class MainForm
         });
         // Grid updates are paused while rows are added and resumed with the returned state
         // afterwards.
-        var adjArray = Global.PauseDgvUpdates (dgvLanguages);
+        var oldAutoSizeModes = Global.PauseDgvUpdates (dgvLanguages);
         dgvLanguages.CellValueChanged -= DgvLanguages_CellValueChanged;
         dgvLanguages.CurrentCellDirtyStateChanged -= DgvLanguages_CurrentCellDirtyStateChanged;
         // Title languages come first, in their saved order, since that order is their priority;
@@ -46,7 +46,7 @@ public partial class MainForm
                 dgvLanguages [colLangFull.Index, n].Value = lang.full;
             }
         }
-        Global.ResumeDgvUpdates (dgvLanguages, adjArray);
+        Global.ResumeDgvUpdates (dgvLanguages, oldAutoSizeModes);
         LangMover = new DgvMoveRows (dgvLanguages, _langRowsMovedcb);
         dgvLanguages.CellValueChanged += DgvLanguages_CellValueChanged;
         dgvLanguages.CurrentCellDirtyStateChanged += DgvLanguages_CurrentCellDirtyStateChanged;
@@ -108,13 +108,13 @@ public partial class MainForm
         udSkipLastColor.Value = Global.settings.skipLastColorPages;
         // Stored as "count,unit", for example "3,w" for every 3 weeks; d, w and m map to list
         // entries 0, 1 and 2, and anything else keeps the 1-day default.
-        var tmp = Global.settings.checkSeriesWhen?.Split (Global.commaChar);
+        var whenParts = Global.settings.checkSeriesWhen?.Split (Global.commaChar);
         udCheckSeries.Value = decimal.One;
         listCheckSeries.SelectedIndex = 0;
-        if (tmp != null && tmp.Length == 2) {
-            if (uint.TryParse (tmp [0], out uint dummy))
-                udCheckSeries.Value = dummy;
-            listCheckSeries.SelectedIndex = tmp [1] switch {
+        if (whenParts != null && whenParts.Length == 2) {
+            if (uint.TryParse (whenParts [0], out uint count))
+                udCheckSeries.Value = count;
+            listCheckSeries.SelectedIndex = whenParts [1] switch {
                 "d" => 0,
                 "w" => 1,
                 "m" => 2,
@@ -177,16 +177,16 @@ public partial class MainForm
     /// </summary>
     private void _langsChangedCommon ()
     {
-        List<string> ar = [];
-        List<string> tl = [];
+        List<string> getLangs = [];
+        List<string> titleLangs = [];
         foreach (DataGridViewRow row in dgvLanguages.Rows) {
             if ((bool) row.Cells [colLangGet.Index].Value)
-                ar.Add ((string) row.Cells [colLangAbbrev.Index].Value);
+                getLangs.Add ((string) row.Cells [colLangAbbrev.Index].Value);
             if ((bool) row.Cells [colLangTitle.Index].Value)
-                tl.Add ((string) row.Cells [colLangAbbrev.Index].Value);
+                titleLangs.Add ((string) row.Cells [colLangAbbrev.Index].Value);
         }
-        Global.settings?.titleLanguages = tl;
-        Global.settings?.getLanguages = ar;
+        Global.settings?.titleLanguages = titleLangs;
+        Global.settings?.getLanguages = getLangs;
     }
 
     private void _langRowsMovedcb (DataGridViewRow [] rows) => _langsChangedCommon ();

@@ -23,10 +23,10 @@ namespace PoliteMangadexDL.UIElements
 			set { _showNumbers = value; Invalidate(); }
 		}
 
-		public Brush ActiveTextColor { get; set; } = Brushes.White;
-		public Brush InactiveTextColor { get; set; } = Brushes.Black;
-		public Brush ActiveBackColor { get; set; } = Brushes.SteelBlue;
-		public Brush InactiveBackColor { get; set; } = Brushes.LightGray;
+		public Brush ActiveTextBrush { get; set; } = Brushes.White;
+		public Brush InactiveTextBrush { get; set; } = Brushes.Black;
+		public Brush ActiveBackBrush { get; set; } = Brushes.SteelBlue;
+		public Brush InactiveBackBrush { get; set; } = Brushes.LightGray;
 
 		public TextProgressBar()
 		{
@@ -42,8 +42,8 @@ namespace PoliteMangadexDL.UIElements
 			int doneWidth = Maximum > Minimum ? (int)((long)all.Width * (Value - Minimum) / (Maximum - Minimum)) : 0;
 			Rectangle done = new Rectangle(all.X, all.Y, doneWidth, all.Height);
 
-			g.FillRectangle(InactiveBackColor, all);
-			g.FillRectangle(ActiveBackColor, done);
+			g.FillRectangle(InactiveBackBrush, all);
+			g.FillRectangle(ActiveBackBrush, done);
 
 			string text = DisplayText;
 			if (text.Length == 0)
@@ -53,9 +53,9 @@ namespace PoliteMangadexDL.UIElements
 			// readable over both colours.
 			Region old = g.Clip;
 			g.SetClip(done);
-			g.DrawString(text, Font, ActiveTextColor, all, format);
+			g.DrawString(text, Font, ActiveTextBrush, all, format);
 			g.SetClip(new Rectangle(done.Right, all.Y, all.Width - done.Width, all.Height));
-			g.DrawString(text, Font, InactiveTextColor, all, format);
+			g.DrawString(text, Font, InactiveTextBrush, all, format);
 			g.Clip = old;
 		}
 	}
