@@ -105,7 +105,7 @@ namespace PoliteMangadexDL {
     readonly BackgroundWorker _worker;
     readonly List<Request> _requests = new List<Request>();
     readonly SiteBasic _site;
-    readonly System.Random _r = new System.Random();
+    readonly System.Random _random = new System.Random();
     Request _workerRequest;
 
     public HttpQueue(SiteBasic site) {
@@ -210,7 +210,7 @@ namespace PoliteMangadexDL {
         if(!Global.LOCAL_DEBUG) {
           var minMs = Global.settings.delayMin * 1000;
           var interval = (Global.settings.delayMax - Global.settings.delayMin) * 1000;
-          Thread.Sleep((int) (minMs + _r.NextDouble() * interval));
+          Thread.Sleep((int) (minMs + _random.NextDouble() * interval));
         }
 
         switch (request.type) {

@@ -13,9 +13,9 @@ namespace PoliteMangadexDL
 		/// Handles one page of an author lookup: renames known authors, drops their fetch entries,
 		/// and marks requested ids absent from the reply as deleted.
 		/// </summary>
-		private void _GetAuthorInfo_cb(HttpQueue.Progress result0)
+		private void _GetAuthorInfo_cb(HttpQueue.Progress progress)
 		{
-			HttpQueue.GetResult result = (HttpQueue.GetResult)result0;
+			HttpQueue.GetResult result = (HttpQueue.GetResult)progress;
 			HttpQueue.GetRequest request = (HttpQueue.GetRequest)result.request;
 			if (!result.success)
 			{

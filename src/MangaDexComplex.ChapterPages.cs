@@ -22,7 +22,7 @@ namespace PoliteMangadexDL
     {
         /// <summary>
         /// Queues the chapter metadata request. Results arrive only through cb, via
-        /// _GetChapterPageUrls_cb, then _GetChapterPageUrls2_cb once the image server responds.
+        /// _GetChapterPageUrls_cb, then _GetChapterServer_cb once the image server responds.
         /// </summary>
         override public void GetChapterPages(Chapter chapter, NameFormatter.ValuesDict format, SiteComplex.GetChapterImage_cb cb, object userData)
         {
@@ -61,11 +61,11 @@ namespace PoliteMangadexDL
         /// Every path that stops here reports DELETED, RETRY or NO_PAGES through the user callback,
         /// except when a cancel is active.
         /// </summary>
-        private void _GetChapterPageUrls_cb(Progress result0)
+        private void _GetChapterPageUrls_cb(Progress progress)
         {
             if (_cancel) { return; }
 
-            GetResult result = (GetResult)result0;
+            GetResult result = (GetResult)progress;
             GetRequest r = result.request as GetRequest ?? throw new Exception("GetChapterPageUrls_cb: null request");
             GetChapterPagesState state = r.userData as GetChapterPagesState ?? throw new Exception("GetChapterPageUrls_cb: null state");
             dynamic jsonResp;
@@ -98,9 +98,9 @@ namespace PoliteMangadexDL
 
             // A null result means the response held no usable chapter entry. This counts toward
             // marking the group as fake.
-            var chapterJson = _parseJsonChapterEntry(jsonResp, markFavorite: false, isNew: out bool _);
+            var parsedChapter = _parseJsonChapterEntry(jsonResp, markFavorite: false, isNew: out bool _);
 
-            if (chapterJson == null)
+            if (parsedChapter == null)
             {
                 Log.Append(ELevel.ERROR, "No chapter data for " + r.progressText + ", marking empty");
                 if (Global.db != null)
@@ -121,7 +121,7 @@ namespace PoliteMangadexDL
             }
             // The parsed entry replaces the caller's chapter, so the server request and the later
             // pages use the ids the site returned.
-            state.chapter = chapterJson;
+            state.chapter = parsedChapter;
 
             GetUnknowns();
 
@@ -174,7 +174,7 @@ namespace PoliteMangadexDL
                     maximum = 10,
                     value = 0,
                     progressText = (state.format == null) ? "???" : Global.progressFormatter?.Format(state.format, NameFormatter.notPageIgnore),
-                    callback = this._GetChapterPageUrls2_cb,
+                    callback = this._GetChapterServer_cb,
                     userData = state
                 };
                 if (!_cancel)

@@ -7,13 +7,13 @@ namespace PoliteMangadexDL;
 
 public partial class MangaDexComplex : SiteComplex
 {
-private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
+private void _GetChapterServer_cb(HttpQueue.Progress progress)
 {
 	if (_cancel)
 	{
 		return;
 	}
-	HttpQueue.GetResult getResult = (HttpQueue.GetResult)result0;
+	HttpQueue.GetResult getResult = (HttpQueue.GetResult)progress;
 	HttpQueue.GetRequest request = (HttpQueue.GetRequest)getResult.request;
 	GetChapterPagesState getChapterPagesState = (GetChapterPagesState)request.userData;
 	dynamic obj;
@@ -27,40 +27,25 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
-	dynamic val = obj;
 	// A null parse result or any result other than "ok" is treated as transient and reported
 	// RETRY.
-	if ((val != null ? val.result : null) != "ok")
+	if (obj?.result != "ok")
 	{
 		Log.Append(RTLog.ELevel.ERROR, "Failure getting {0}", request.progressText);
-		SiteComplex.GetChapterImage_cb userCb = getChapterPagesState.userCb;
-		if (userCb != null)
-		{
-			userCb.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
-	dynamic val2 = obj;
-	if ((val2 != null ? val2.baseUrl : null) == null)
+	if (obj?.baseUrl == null)
 	{
 		Log.Append(RTLog.ELevel.ERROR, "Returned base URL for {0} not present? {1}", request.progressText, getResult.page);
-		SiteComplex.GetChapterImage_cb userCb2 = getChapterPagesState.userCb;
-		if (userCb2 != null)
-		{
-			userCb2.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
 	string baseUrl = (string)obj.baseUrl;
-	dynamic val3 = obj.chapter;
-	if (val3 == null)
+	if (obj.chapter == null)
 	{
 		Log.Append(RTLog.ELevel.ERROR, "Chapter info for {0} not present? {1}", request.progressText, getResult.page);
-		SiteComplex.GetChapterImage_cb userCb3 = getChapterPagesState.userCb;
-		if (userCb3 != null)
-		{
-			userCb3.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
 	string hash = (string)obj.chapter.hash;
@@ -69,67 +54,54 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	if (string.IsNullOrWhiteSpace(hash))
 	{
 		Log.Append(RTLog.ELevel.ERROR, "No hash for {0} - marking fake chapter as deleted", request.progressText);
-		SiteComplex.GetChapterImage_cb userCb4 = getChapterPagesState.userCb;
-		if (userCb4 != null)
-		{
-			userCb4.Invoke(SiteComplex.eChapterImageCbStatus.DELETED, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.DELETED, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		if (getChapterPagesState.group != null)
 		{
 			FakeGroupIncrement(getChapterPagesState.group);
 		}
 		return;
 	}
-	dynamic val5 = obj.chapter.data;
-	if (val5 == null)
+	dynamic pageFiles = obj.chapter.data;
+	if (pageFiles == null)
 	{
 		Log.Append(RTLog.ELevel.ERROR, "Chapter pages for {0} not present? {1}", request.progressText, getResult.page);
-		SiteComplex.GetChapterImage_cb userCb5 = getChapterPagesState.userCb;
-		if (userCb5 != null)
-		{
-			userCb5.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.RETRY, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
 	// A present but empty page list is reported as NO_PAGES, not RETRY.
-	if (!GetJsonContainerHasItems(val5))
+	if (!GetJsonContainerHasItems(pageFiles))
 	{
 		Log.Append(RTLog.ELevel.ERROR, "{0} has no pages", request.progressText);
-		SiteComplex.GetChapterImage_cb userCb6 = getChapterPagesState.userCb;
-		if (userCb6 != null)
-		{
-			userCb6.Invoke(SiteComplex.eChapterImageCbStatus.NO_PAGES, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
-		}
+		getChapterPagesState.userCb?.Invoke(SiteComplex.eChapterImageCbStatus.NO_PAGES, 0, 0, dummyMemoryStream, getChapterPagesState.format, getChapterPagesState.userData);
 		return;
 	}
-	Database.Group group;
 	// A chapter with a hash and pages is real, so the group's fake counter is cleared and saved.
-	if (Global.db != null && (group = getChapterPagesState.group) != null && group.fakeCnt > 0)
+	if (Global.db != null && getChapterPagesState.group != null && getChapterPagesState.group.fakeCnt > 0)
 	{
 		getChapterPagesState.group.fakeCnt = 0;
 		Global.db.SaveGroup(getChapterPagesState.group);
 	}
-	List<string> list = new List<string>();
+	List<string> pageUrls = new List<string>();
 	try
 	{
 		// Without settings nothing is added here, so the fallback below then takes every file.
-		foreach (string fn in val5)
+		foreach (string fn in pageFiles)
 		{
 			if (Global.settings != null)
 			{
 				if (!Global.settings.skipGifs || !fn.ToLower().EndsWith(".gif"))
 				{
-					list.Add(GetPageImageUrl(baseUrl, hash, fn));
+					pageUrls.Add(GetPageImageUrl(baseUrl, hash, fn));
 				}
 			}
 		}
 		// When GIFs are skipped and every page is a GIF, keep all pages anyway rather than leave
 		// the chapter empty.
-		if (list.Count == 0)
+		if (pageUrls.Count == 0)
 		{
-			foreach (string fn2 in val5)
+			foreach (string fn in pageFiles)
 			{
-				list.Add(GetPageImageUrl(baseUrl, hash, fn2));
+				pageUrls.Add(GetPageImageUrl(baseUrl, hash, fn));
 			}
 		}
 	}
@@ -137,7 +109,7 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 	{
 		Log.Append(RTLog.ELevel.ERROR, "No images for {0}", request.progressText);
 	}
-	getChapterPagesState.urls = list.ToArray();
+	getChapterPagesState.urls = pageUrls.ToArray();
 	// Runs after urls is filled and before urlIdx is reset, so the first request uses the adjusted
 	// list.
 	_fixBadPageUrlServers(getChapterPagesState);
@@ -160,10 +132,9 @@ private void _GetChapterPageUrls2_cb(HttpQueue.Progress result0)
 		// The file extension comes from the first page's URL.
 		format[NameFormatter.eVariable.extension] = Path.GetExtension(getBinaryRequest.url);
 	}
-	NameFormatter.ValuesDict format2 = getChapterPagesState.format;
-	if (format2 != null)
+	if (format != null)
 	{
-		format2[NameFormatter.eVariable.page] = getChapterPagesState.urlIdx.ToString();
+		format[NameFormatter.eVariable.page] = getChapterPagesState.urlIdx.ToString();
 	}
 	// Cancel is checked again because it may have been set while this reply was being processed.
 	if (!_cancel)

@@ -18,13 +18,13 @@ namespace PoliteMangadexDL
 {
 	public partial class MangaDexComplex : SiteComplex
 	{
-		private void _GetSeriesChaptersRead_cb(Progress result0)
+		private void _GetSeriesChaptersRead_cb(Progress progress)
 		{
 			// Skip results
 			if (_cancel)
 				return;
 
-			var result = result0 as GetResult;
+			var result = progress as GetResult;
 			if (result == null)
 				throw new Exception("GetSeriesChaptersRead_cb: null result");
 
@@ -32,8 +32,8 @@ namespace PoliteMangadexDL
 			if (request == null)
 				throw new Exception("GetSeriesChaptersRead_cb: null request");
 
-			var ud = request.userData as SeriesGetChaptersState;
-			if (ud == null)
+			var state = request.userData as SeriesGetChaptersState;
+			if (state == null)
 				throw new Exception("GetSeriesChaptersRead_cb: null state");
 
 			// Check for Gone
@@ -41,7 +41,7 @@ namespace PoliteMangadexDL
 			{
 				// Only logged, with no return, so the success check below still decides whether
 				// processing continues.
-				Log.Append(RTLog.ELevel.ERROR, "{0}: series has been deleted", ud.series?.name);
+				Log.Append(RTLog.ELevel.ERROR, "{0}: series has been deleted", state.series?.name);
 			}
 
 			// Error
@@ -70,7 +70,7 @@ namespace PoliteMangadexDL
 			}
 
 			// Save to _readChapterIds
-			var ids = _readChapterIds[ud.series?.id] = new HashSet<string>();
+			var ids = _readChapterIds[state.series?.id] = new HashSet<string>();
 			foreach (var id in json.data)
 			{
 				// Each element of data must cast to string; any other shape throws out of the

@@ -52,13 +52,13 @@ namespace PoliteMangadexDL
         /// Shared by follow and unfollow. The message comes from the request's own progress text,
         /// so one handler serves both.
         /// </summary>
-        void _FollowSeries_cb(HttpQueue.Progress result0)
+        void _FollowSeries_cb(HttpQueue.Progress progress)
         {
             // After cancellation no done or error is reported, and the start message is left
             // without a finish.
             if (_cancel) return;
 
-            var result = (HttpQueue.PostResult)result0;
+            var result = (HttpQueue.PostResult)progress;
             HttpQueue.PostRequest request = (HttpQueue.PostRequest)result.request;
 
             Global.progressUpdate?.Invoke(result.success ? eProgressType.done : eProgressType.error, request.progressText, 0, 0);

@@ -9,9 +9,9 @@ using System.Text.RegularExpressions;
 namespace PoliteMangadexDL;
 public partial class MangaDexComplex : SiteComplex
 {
-    private void _GetGroupInfo_cb(HttpQueue.Progress result0)
+    private void _GetGroupInfo_cb(HttpQueue.Progress progress)
     {
-        var result = (HttpQueue.GetResult)result0;
+        var result = (HttpQueue.GetResult)progress;
         var request = (HttpQueue.GetRequest)result.request;
         // Null userData gives an empty set, so nothing is marked deleted.
         HashSet<string> reqGroups = request.userData == null
@@ -33,21 +33,21 @@ public partial class MangaDexComplex : SiteComplex
 
         try
         {
-            dynamic groupRequest = JsonConvert.DeserializeObject(result.page, jsonSettings);
-            if (groupRequest == null)
+            dynamic json = JsonConvert.DeserializeObject(result.page, jsonSettings);
+            if (json == null)
             {
                 Log.Append(RTLog.ELevel.ERROR, request.progressText + ": no valid JSON: " + result.page);
                 return;
             }
-            if ((string)groupRequest.result != "ok")
+            if ((string)json.result != "ok")
             {
-                Log.Append(RTLog.ELevel.ERROR, "{0} result: {1}", request.progressText, groupRequest.result);
+                Log.Append(RTLog.ELevel.ERROR, "{0} result: {1}", request.progressText, json.result);
                 return;
             }
 
             List<string> groupIds = [];
             // There could be several missing groups in this request; 
-            foreach (var group in groupRequest.data)
+            foreach (var group in json.data)
             {
                 bool modified = false;
 

@@ -12,7 +12,7 @@ namespace PoliteMangadexDL;
 
 public partial class MangaDexComplex : SiteComplex
 {
-	// Helper method to extract relationships array from manga node, directly or from its data
+	// The relationships array of a manga node, directly or from its data
 	private static dynamic? _findRelationships(dynamic node)
 	{
 		// A top-level list wins over one in the data section, which is consulted only when the top
@@ -29,7 +29,7 @@ public partial class MangaDexComplex : SiteComplex
 		return null;
 	}
 
-	// Helper method to extract ID from node, directly or from its data
+	// The id of a node, directly or from its data
 	private static string? _findId(dynamic node)
 	{
 		if (node.id != null)

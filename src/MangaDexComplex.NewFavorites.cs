@@ -14,11 +14,11 @@ namespace PoliteMangadexDL
         /// Callback for one page of the followed-chapter feed; either finishes the run or requeues
         /// the same request for the next page.
         /// </summary>
-        private void _GetNewFavorites_cb(HttpQueue.Progress result0)
+        private void _GetNewFavorites_cb(HttpQueue.Progress progress)
         {
             if (_cancel) return;
 
-            var result = (HttpQueue.GetResult)result0;
+            var result = (HttpQueue.GetResult)progress;
             var req = result.request as HttpQueue.GetRequest;
             var state = (FavesState)req.userData;
 
@@ -45,7 +45,7 @@ namespace PoliteMangadexDL
             // when at least one chapter parsed.
             var chapTime = DateTime.MinValue;
 
-            bool done = false;
+            bool anyParsed = false;
             foreach (var entry in data.data)
             {
                 bool dbIsNew;
@@ -54,7 +54,7 @@ namespace PoliteMangadexDL
                 {
                     // Set only when a chapter parsed, so an all-unparsable page never updates
                     // newestChapTime or stops on lastTime.
-                    done = true;
+                    anyParsed = true;
                     // A chapter is flagged for download only when new downloads are enabled and
                     // the database saw it for the first time.
                     SendChapterUpdateEvent(this, new ChapterUpdateEventArgs(chap, state.dlNew && dbIsNew));
@@ -65,14 +65,14 @@ namespace PoliteMangadexDL
                 }
             }
 
-            if (done && (chapTime > state.newestChapTime))
+            if (anyParsed && (chapTime > state.newestChapTime))
                 state.newestChapTime = chapTime;
 
             bool exitnow = false;
 
             // Stops once a page's newest chapter predates the saved lastTime, on an empty page, or
             // after apiLimit pages; pageNo advances only if the first two tests fail.
-            if ((done && (chapTime < Global.settings.lastTime)) ||
+            if ((anyParsed && (chapTime < Global.settings.lastTime)) ||
                 (data.data.Count == 0) || (++state.pageNo > apiLimit))
                 exitnow = true;
 

@@ -24,10 +24,10 @@ namespace PoliteMangadexDL
             //{ "url": "https://s50.mangadex.org/data/f88258576e19a13c38106bfdc0e341bb/x4.jpg" }
 
             // clean up bad servers
-            foreach (var elem in _badServers.Where(item => (System.DateTime.Now - item.Value) > TimeSpan.FromHours(6)).Select(item => item.Key).ToList())
+            foreach (var badServer in _badServers.Where(item => (System.DateTime.Now - item.Value) > TimeSpan.FromHours(6)).Select(item => item.Key).ToList())
             {
-                Log.Append(RTLog.ELevel.NORMAL, "  trying server {0} again after {1} hours", elem, 6);
-                _badServers.Remove(elem);
+                Log.Append(RTLog.ELevel.NORMAL, "  trying server {0} again after {1} hours", badServer, 6);
+                _badServers.Remove(badServer);
             }
 
             if (state.urls == null || state.urls.Length == 0)
@@ -37,15 +37,15 @@ namespace PoliteMangadexDL
             
             // Only the first URL's server is checked; if it is banned, every URL with "/data/" is
             // rewritten, whichever mirror it names.
-            Match mHasBadServer = reServer.Match(state.urls?[0]);
-            if (mHasBadServer.Success == false)
+            Match serverMatch = reServer.Match(state.urls?[0]);
+            if (serverMatch.Success == false)
             {
                 return;
             }
 
             // The host part may carry a port; the port is dropped so ban keys match however the
             // URL was written.
-            string server = _removePort(mHasBadServer.Groups[1].Value);
+            string server = _removePort(serverMatch.Groups[1].Value);
             if (_badServers.ContainsKey(server) == false)
             {
                 return;
@@ -69,7 +69,7 @@ namespace PoliteMangadexDL
         {
             return str.Split(Global.colonChar)[0];
         }
-        void _GetChapterPage_cb(HttpQueue.Progress result0)
+        void _GetChapterPage_cb(HttpQueue.Progress progress)
         {
             // Returns without any callback once cancelled, so the caller gets no DONE for a
             // cancelled chapter.
@@ -78,15 +78,14 @@ namespace PoliteMangadexDL
                 return;
             }
 
-            HttpQueue.GetBinaryResult result = (HttpQueue.GetBinaryResult)result0;
+            HttpQueue.GetBinaryResult result = (HttpQueue.GetBinaryResult)progress;
             var request = result.request as HttpQueue.GetBinaryRequest;
             if (request is null)
             {
                 throw new Exception("GetChapterPage_cb: null request");
             }
 
-            object? state0 = request.userData;
-            var state = state0 as GetChapterPagesState;
+            var state = request.userData as GetChapterPagesState;
             if (state is null)
             {
                 throw new Exception("GetChapterPage_cb: null state");
@@ -162,7 +161,7 @@ namespace PoliteMangadexDL
 
                 // The chapter id is stored in a field before SendChapterRead runs on another task,
                 // so overlapping chapters can share that field.
-                req = "{\"chapterIdsRead\": [ \"" + state.chapter?.id + "\"]}";
+                _chapterReadBody = "{\"chapterIdsRead\": [ \"" + state.chapter?.id + "\"]}";
 
                 _ = Task.Factory.StartNew((SendChapterRead));
             }

@@ -12,7 +12,7 @@ namespace PoliteMangadexDL
         private Database.Chapter _parseJsonChapterEntry(dynamic node, bool markFavorite, out bool isNew)
         {
             isNew = false;
-            var chapterId = "";
+            var seriesId = "";
             var groupId = "";
 
             dynamic attributes = _findAttributes(node);
@@ -66,7 +66,7 @@ namespace PoliteMangadexDL
                             break;
 
                         case "manga":
-                            chapterId = (string)relation.id;
+                            seriesId = (string)relation.id;
                             break;
                     }
                 }
@@ -114,14 +114,14 @@ namespace PoliteMangadexDL
             // Find series in DB, create if not
             bool needSeriesSave = false;
 
-            Database.Series existingSeries = Global.db?.GetSeries(chapterId);
+            Database.Series existingSeries = Global.db?.GetSeries(seriesId);
             bool fetchedSeries = false;
 
             if (existingSeries == null)
             {   // New series!  Create a database entry, fill in name/description/tags/authors/artists
                 existingSeries = new Database.Series
                 {
-                    id = chapterId,
+                    id = seriesId,
                     name = "<unknown>",
                     forceName = null,
                     lastUpdate = created,
@@ -134,7 +134,7 @@ namespace PoliteMangadexDL
                 // Only fetch chapters when new to keep this from getting too slow when doing incremental update
                 GetSeriesChapters(existingSeries, Global.settings.getOldChapters, null, null);
                 fetchedSeries = true;
-                Log.Append(RTLog.ELevel.NORMAL, "New SERIES " + chapterId + " - fetching info");
+                Log.Append(RTLog.ELevel.NORMAL, "New SERIES " + seriesId + " - fetching info");
                 needSeriesSave = true;
             }
 
@@ -224,7 +224,7 @@ namespace PoliteMangadexDL
                 existingChapter.volume != volume ||
                 existingChapter.chapter != chapter ||
                 existingChapter.group != groupId ||
-                existingChapter.series != chapterId ||
+                existingChapter.series != seriesId ||
                 existingChapter.language != lang ||
                 existingChapter.time != created ||
                 existingChapter.got != gotChapter)
@@ -233,7 +233,7 @@ namespace PoliteMangadexDL
                 existingChapter.volume = volume;
                 existingChapter.chapter = chapter;
                 existingChapter.group = groupId;
-                existingChapter.series = chapterId;
+                existingChapter.series = seriesId;
                 existingChapter.language = lang;
                 existingChapter.time = created;
                 existingChapter.got = gotChapter;

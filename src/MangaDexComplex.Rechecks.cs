@@ -15,11 +15,11 @@ using static RTLog;
 
 public partial class MangaDexComplex : SiteComplex
 {
-	void _GetSeriesCoverImage_cb(Progress result0)
+	void _GetSeriesCoverImage_cb(Progress progress)
 	{
 		if (_cancel) return;
 
-		if (result0 is not GetBinaryResult result) throw new Exception("GetSeriesCoverImage_cb: null result");
+		if (progress is not GetBinaryResult result) throw new Exception("GetSeriesCoverImage_cb: null result");
 		if (result.request is not GetBinaryRequest request) throw new Exception("GetSeriesCoverImage_cb: null request");
 		if (request.userData is not SeriesGetInfoState state) throw new Exception("GetSeriesCoverImage_cb: null state");
 
@@ -105,11 +105,11 @@ public partial class MangaDexComplex : SiteComplex
 		}
 	}
 
-	void _GetFavoriteSeries_cb(Progress result0)
+	void _GetFavoriteSeries_cb(Progress progress)
 	{
 		if (_cancel) return;
 
-		if (result0 is not GetResult result) throw new Exception("GetFavoriteSeries_cb: result is null");
+		if (progress is not GetResult result) throw new Exception("GetFavoriteSeries_cb: result is null");
 		if (result.request is not GetRequest request) throw new Exception("GetFavoriteSeries_cb: request is null");
 		if (request.userData is not FavoriteSeriesState state) throw new Exception("GetFavoriteSeries_cb: userdata is null");
 		// A failed fetch silently ends the paging walk, so pages after the failed one are never

@@ -18,11 +18,11 @@ using Newtonsoft.Json.Linq;
 namespace PoliteMangadexDL {
     public partial class MangaDexComplex : SiteComplex {
 
-        private void _GetSeriesChapters_cb(HttpQueue.Progress result0) {
-            bool dlNew = false;
+        private void _GetSeriesChapters_cb(HttpQueue.Progress progress) {
+            bool isNew = false;
             if (_cancel) { return; }
 
-            HttpQueue.GetResult result = result0 as HttpQueue.GetResult;
+            HttpQueue.GetResult result = progress as HttpQueue.GetResult;
             if (result == null) {
                 throw new Exception("GetSeriesChaptersRead_cb: null result");
             }
@@ -51,10 +51,10 @@ namespace PoliteMangadexDL {
             if (obj.result == null || (string)obj.result != "ok") { Log.Append(RTLog.ELevel.ERROR, "{0}: result {1}", request.progressText, obj.result); return; }
 
             foreach (var data in obj.data) {
-                dynamic eArg = _parseJsonChapterEntry(data, markFavorite: false, isNew: out dlNew);
-                if (eArg != null) {
-                    SendChapterUpdateEvent(this, new ChapterUpdateEventArgs(eArg, state.dlNew && dlNew));
-                    state.cb?.Invoke(eArg, state.userData);
+                dynamic chapter = _parseJsonChapterEntry(data, markFavorite: false, isNew: out isNew);
+                if (chapter != null) {
+                    SendChapterUpdateEvent(this, new ChapterUpdateEventArgs(chapter, state.dlNew && isNew));
+                    state.cb?.Invoke(chapter, state.userData);
                 }
             }
 

@@ -13,8 +13,8 @@ namespace PoliteMangadexDL {
     /// Callback for a series-info fetch. Only a successful reply whose JSON has "result" equal to
     /// "ok" and a non-null "data" list is applied; every other case logs an error and returns.
     /// </summary>
-    void _GetSeriesInfo_cb(HttpQueue.Progress result0) {
-      if ( result0 is not HttpQueue.GetResult result ) {
+    void _GetSeriesInfo_cb(HttpQueue.Progress progress) {
+      if ( progress is not HttpQueue.GetResult result ) {
         throw new Exception("GetSeriesInfo_cb: null result ");
       }
       if ( result.request is not HttpQueue.GetRequest request ) {
@@ -56,7 +56,7 @@ namespace PoliteMangadexDL {
       }
 
       // Ids of every series in this reply, passed on to RemoveFetchItems once the loop is done.
-      List<string> keepers = new List<string>();
+      List<string> receivedIds = new List<string>();
       foreach ( dynamic d in (System.Collections.IEnumerable)obj.data ) {
         Database.Series series;
 
@@ -69,9 +69,9 @@ namespace PoliteMangadexDL {
         } else {
           series = _parseJsonSeries(d, markFavorite: false, isChanged: out bool _);
         }
-        if ( series != null ) keepers.Add(series.id);
+        if ( series != null ) receivedIds.Add(series.id);
       }
-      Global.db?.RemoveFetchItems(keepers);
+      Global.db?.RemoveFetchItems(receivedIds);
 
       Global.progressUpdate?.Invoke(MainForm.eProgressType.done, request.progressText, 1, 1);
       // Runs only after every series in the reply has been recorded.

@@ -72,12 +72,12 @@ namespace PoliteMangadexDL
         /// Handles one page of favourite series and queues the next, collecting every author and
         /// artist id seen along the way.
         /// </summary>
-        private void _CheckAbandonedAuthors(HttpQueue.Progress result0)
+        private void _CheckAbandonedAuthors(HttpQueue.Progress progress)
         {
             if (_cancel)
                 return;
 
-            HttpQueue.GetResult? result = result0 as HttpQueue.GetResult;
+            HttpQueue.GetResult? result = progress as HttpQueue.GetResult;
             if (result == null)
                 throw new Exception("CheckAbandonedAuthors: null result");
 
@@ -186,6 +186,6 @@ namespace PoliteMangadexDL
         }
 
         [GeneratedRegex("https?://(.*?)/", RegexOptions.Compiled)]
-        private static partial Regex MyRegex();
+        private static partial Regex ServerHostRegex();
     }
 }

@@ -18,9 +18,9 @@ namespace PoliteMangadexDL
 		private readonly Dictionary<string, HashSet<string>> _readChapterIds = new();
 		// Page servers (host without port) that failed, and when.
 		private readonly Dictionary<string, DateTime> _badServers = new();
-		private static readonly Regex reServer = MyRegex();
+		private static readonly Regex reServer = ServerHostRegex();
 		private static readonly MemoryStream dummyMemoryStream = new(0);
-		private string req = "";
+		private string _chapterReadBody = "";
 
 		public MangaDexComplex(HttpQueue queue) : base(queue)
 		{
@@ -128,12 +128,12 @@ namespace PoliteMangadexDL
 		}
 
 		/// <summary>
-		/// Posts the read marker of the chapter named in req. Runs on its own task, so it goes
+		/// Posts the read marker of the chapter named in _chapterReadBody. Runs on its own task, so it goes
 		/// straight to the site and not through the queue.
 		/// </summary>
 		private void SendChapterRead()
 		{
-			string body = req;
+			string body = _chapterReadBody;
 			try
 			{
 				dynamic json = JsonConvert.DeserializeObject(body, jsonSettings);

@@ -32,16 +32,16 @@ namespace PoliteMangadexDL
 
 	internal static partial class StringToDoubleForSort
 	{
-		private static readonly Regex _myRegex = new(@"^[0-9]*\.?[0-9]+", RegexOptions.Compiled);
+		private static readonly Regex _leadingNumberRegex = new(@"^[0-9]*\.?[0-9]+", RegexOptions.Compiled);
 
-		private static partial Regex MyRegex() => _myRegex;
+		private static partial Regex LeadingNumberRegex() => _leadingNumberRegex;
 	}
 
 	public partial class MangaDexComplex
 	{
 		// A new instance each call: reServer keeps the one it gets, and its initialiser may run before a static
 		// field of this file is set.
-		private static partial Regex MyRegex() => new("https?://(.*?)/", RegexOptions.Compiled);
+		private static partial Regex ServerHostRegex() => new("https?://(.*?)/", RegexOptions.Compiled);
 	}
 }
 

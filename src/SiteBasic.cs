@@ -54,8 +54,7 @@ namespace PoliteMangadexDL
             if (url.StartsWith("file://"))
             {
                 using var r = new System.IO.StreamReader(url[7..]);
-                string h = r.ReadToEnd();
-                return (HttpStatusCode.OK, h);
+                return (HttpStatusCode.OK, r.ReadToEnd());
             }
 
             url = AddDomain(url);

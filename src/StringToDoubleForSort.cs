@@ -9,7 +9,7 @@ internal static partial class StringToDoubleForSort
     /// Only a leading number counts: "12.5abc" gives 12.5, ".5" gives 0.5, "v2" gives -1.
     /// </summary>
     [GeneratedRegex(@"^[0-9]*\.?[0-9]+", RegexOptions.Compiled)]
-    private static partial Regex MyRegex();
+    private static partial Regex LeadingNumberRegex();
 
     public static double Parse(string? str)
     {
@@ -18,7 +18,7 @@ internal static partial class StringToDoubleForSort
             return -1;
         }
 
-        Match match = MyRegex().Match(str);
+        Match match = LeadingNumberRegex().Match(str);
 
         // Invariant culture keeps the dot as separator whatever the locale.
         return match.Success && double.TryParse(match.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result)
