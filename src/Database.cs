@@ -226,8 +226,7 @@ namespace PoliteMangadexDL {
     /// language, one UPDATE per language. A failed update is logged and the loop continues.
     /// </summary>
     public void LanguageConvert() {
-      var tbl = GetTableInfo( "chapter" );
-      if ( !tbl.ContainsKey("langId") )
+      if ( !GetTableInfo( "chapter" ).ContainsKey("langId") )
         return;
 
       var trans = BeginTransaction();
@@ -250,13 +249,13 @@ namespace PoliteMangadexDL {
     /// chapters with 3 titled Oneshot gives COUNT 3 = SUM 3 and matches, while 2 of 3 gives 3 ≠ 2
     /// and does not. A series with no chapters has no group and never matches.
     /// </summary>
-    string oneshot_cmd1 = "SELECT id, name, lastUpdate, favorite, forceName, author, artist, imageName, priority, h, fixedImage, format, lastCheck, nameWarn, oneshot " +
+    string allTitledOneshotQuery = "SELECT id, name, lastUpdate, favorite, forceName, author, artist, imageName, priority, h, fixedImage, format, lastCheck, nameWarn, oneshot " +
                           "FROM series WHERE series.id IN ( SELECT chapter.series FROM chapter GROUP BY chapter.series HAVING COUNT(*) = SUM(CASE WHEN chapter.title = 'Oneshot' COLLATE NOCASE THEN 1 ELSE 0 END) );";
     /// <summary>
     /// Selects series not yet decided (oneshot IS null) whose chapters share a single distinct
     /// chapter value. SaveChapter stores a missing number as "", so "" counts as one value here.
     /// </summary>
-    string oneshot_cmd2 = "SELECT id, name, lastUpdate, favorite, forceName, author, artist, imageName, priority, h, fixedImage, format, lastCheck, nameWarn, oneshot " +
+    string oneDistinctChapterQuery = "SELECT id, name, lastUpdate, favorite, forceName, author, artist, imageName, priority, h, fixedImage, format, lastCheck, nameWarn, oneshot " +
                           "FROM series WHERE oneshot IS null AND id IN ( SELECT series FROM chapter GROUP BY series HAVING COUNT(DISTINCT chapter) = 1 );";
     /// <summary>
     /// Marks both query results as oneshot, each batch in its own transaction. It returns early
@@ -269,7 +268,7 @@ namespace PoliteMangadexDL {
       Log.Append( RTLog.ELevel.WARNING, $"- Doing Oneshot Conversion one time only, {cnt} series..." );
       // _GetAllSeriesCommon returns the cached instance when one exists, so saving here writes
       // back the in-memory state with oneshot set.
-      var l = _GetAllSeriesCommon( oneshot_cmd1 );
+      var l = _GetAllSeriesCommon( allTitledOneshotQuery );
       if ( l.Count > 0 ) {
         Log.Append( RTLog.ELevel.NORMAL, $"    {l.Count} series with only Oneshot chapters. Marking them." );
         var trans = BeginTransaction();
@@ -281,7 +280,7 @@ namespace PoliteMangadexDL {
         Log.Append( RTLog.ELevel.NORMAL, "          done!" );
       }
 
-      l = _GetAllSeriesCommon( oneshot_cmd2 );
+      l = _GetAllSeriesCommon( oneDistinctChapterQuery );
       if ( l.Count > 0 ) {
         Log.Append( RTLog.ELevel.NORMAL, $"    {l.Count} series with only one distinct chapter. Marking them tentatively Oneshot." );
         var trans = BeginTransaction();
@@ -443,16 +442,16 @@ namespace PoliteMangadexDL {
       var reader = cmd.ExecuteReader();
       var deletes = new List<string>();
       while ( reader.Read() ) {
-        object g = reader[0];
+        object rawId = reader[0];
         // An id may have been stored as an integer. It is turned back into a string so the cache
         // is keyed consistently.
-        string id = (g is long) ? ((long)g).ToString() : (string)reader[0];
+        string id = (rawId is long) ? ((long)rawId).ToString() : (string)reader[0];
         if ( id == "" )
           continue;
         var ignoreOrNull = reader[1];
-        var f2 = reader[5];
+        var nameOrNull = reader[5];
         // Rows with a NULL ignore or name are collected here and deleted only after the read loop.
-        if ( ignoreOrNull == System.DBNull.Value || f2 == System.DBNull.Value )
+        if ( ignoreOrNull == System.DBNull.Value || nameOrNull == System.DBNull.Value )
           deletes.Add( id );
         else {
           Group? group;
@@ -518,17 +517,17 @@ namespace PoliteMangadexDL {
     public string AuthorsToNames( List<string> ids, int variousLimit = 2 ) {
       if (ids.Count>variousLimit) 
         return "Various";
-      var l = new List<string>();
-      foreach ( string i in ids ) {
-        Author? a = GetAuthor(i);
+      var names = new List<string>();
+      foreach ( string id in ids ) {
+        Author? a = GetAuthor(id);
         // Missing authors and unnamed authors both show as "<unknown>", so the list always has one
         // entry per id.
         if ( a == null || a.name == null || a.name == "<unknown>" ) 
-          l.Add("<unknown>");
+          names.Add("<unknown>");
         else
-          l.Add(a.name);
+          names.Add(a.name);
       }
-      return string.Join(", ", l);
+      return string.Join(", ", names);
     }
 
     public void DeleteAuthor( string id ) {
@@ -546,8 +545,8 @@ namespace PoliteMangadexDL {
       using var cmd = new SqliteCommand( "SELECT id, name, favorite, ignore, deleted FROM author", _conn );
       var reader = cmd.ExecuteReader();
       while ( reader.Read() ) {
-        object a = reader[0];
-        string id = (a is long) ? ((long)a).ToString() : (string)reader[0];
+        object rawId = reader[0];
+        string id = (rawId is long) ? ((long)rawId).ToString() : (string)reader[0];
         Author? author;
         if ( !_authors.TryGetValue(id, out author) ) {
           author = new Author();

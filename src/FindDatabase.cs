@@ -21,7 +21,7 @@ namespace PoliteMangadexDL {
         System.IO.Path.Combine(
           System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments),
           "PoliteMangadexDL",
-          "PMDL.db"));
+          Global.defaultDbFile));
       // The default whether or not it exists yet: opening it creates it.
       return dbDefault.FullName;
     }

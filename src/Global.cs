@@ -50,7 +50,7 @@ namespace PoliteMangadexDL {
     public static readonly char[] fslashChar = new char[1] { '/' };
     public static readonly char[] semiChar = new char[1] { ';' };
     public static readonly char[] colonChar = new char[1] { ':' };
-    public static readonly char[] clrfChar = new char[2] { '\r', '\n' };
+    public static readonly char[] crlfChar = new char[2] { '\r', '\n' };
 
     //Out callbacks
     public static MainForm.ProgressUpdateCb progressUpdate;

@@ -15,7 +15,7 @@ namespace PoliteMangadexDL
 
 		private const int SW_SHOWNORMAL = 1;
 
-		// Add Windows API for existing instance detection
+		// Windows API for existing instance detection
 		[DllImport("user32.dll")] private static extern bool SetForegroundWindow(IntPtr hWnd);
 
 		[DllImport("user32.dll")] private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);

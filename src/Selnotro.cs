@@ -19,7 +19,7 @@ namespace PoliteMangadexDL
             return true;
         }
 
-        private static bool newVersion(int oldMajor, int oldMinor, int oldBuild, int newMajor, int newMinor, int newBuild)
+        private static bool IsNewerVersion(int oldMajor, int oldMinor, int oldBuild, int newMajor, int newMinor, int newBuild)
         {
             if (newMajor > oldMajor)
                 return true;
@@ -78,7 +78,7 @@ namespace PoliteMangadexDL
             string[] parts = serverVersion.Split(Global.periodChar);
             if (parts.Length == 3 && int.TryParse(parts[0], out int major) && int.TryParse(parts[1], out int minor) && int.TryParse(parts[2], out int build))
             {
-                if (!newVersion(v.Major, v.Minor, v.Build, major, minor, build))
+                if (!IsNewerVersion(v.Major, v.Minor, v.Build, major, minor, build))
                     return false;
             }
             else if (serverVersion == myVersion)

@@ -209,9 +209,8 @@ namespace PoliteMangadexDL
 			if (delayMin > delayMax)
 			{
 				swap = delayMin;
-				int swapy = delayMax;
+				delayMin = delayMax;
 				delayMax = swap;
-				delayMin = swapy;
 			}
 
 			winJiggle1 = db.GetSetting("winJiggle1", "yes") == "yes";
@@ -274,16 +273,16 @@ namespace PoliteMangadexDL
 			// -99999 marks a position or size that was never saved, for the code that reads
 			// formPos.
 			if (!int.TryParse(db.GetSetting("formX", "-99999"), out int x))
-				x = -99999;
+				x = FormPosSetting.Unset;
 
 			if (!int.TryParse(db.GetSetting("formY", "-99999"), out int y))
-				y = -99999;
+				y = FormPosSetting.Unset;
 
 			if (!int.TryParse(db.GetSetting("formWidth", "-99999"), out int width))
-				width = -99999;
+				width = FormPosSetting.Unset;
 
 			if (!int.TryParse(db.GetSetting("formHeight", "-99999"), out int height))
-				height = -99999;
+				height = FormPosSetting.Unset;
 
 			formPos.Location = new Point(x, y);
 			formPos.Size = new Size(width, height);
@@ -348,7 +347,7 @@ namespace PoliteMangadexDL
 			db.SaveSetting("refreshToken", _Encrypt(refreshToken));
 			// Times are stored as UTC text in a fixed format that is read back with
 			// Database.DateTimeParse.
-			db.SaveSetting("lastTime", lastTime.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+			db.SaveSetting("lastTime", lastTime.ToUniversalTime().ToString(Database.TimeFormat));
 			db.SaveSetting("saveDir", saveDir);
 			db.SaveSetting("saveHDir", saveHDir);
 			db.SaveSetting("saveFormat", saveFormat);
@@ -372,7 +371,7 @@ namespace PoliteMangadexDL
 			db.SaveSetting("winJiggleMax", winJiggleMax.ToString());
 			db.SaveSetting("pmdUpdate", pmdUpdate ? "yes" : "no");
 			db.SaveSetting("getOldChapters", getOldChapters ? "yes" : "no");
-			db.SaveSetting("lastUpdateTime", lastUpdateCheck.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+			db.SaveSetting("lastUpdateTime", lastUpdateCheck.ToUniversalTime().ToString(Database.TimeFormat));
 			db.SaveSetting("showCovers", showCovers ? "yes" : "no");
 			db.SaveSetting("showCoversH", showCoversH ? "yes" : "no");
 			db.SaveSetting("showCoversOneshot", showCoversOneshot ? "yes" : "no");

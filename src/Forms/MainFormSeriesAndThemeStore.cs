@@ -311,7 +311,7 @@ namespace PoliteMangadexDL.Forms
 			if (f.ShowDialog() != DialogResult.OK)
 				return;
 
-			foreach (var url in f.tbUrls.Text.Split(Global.clrfChar, StringSplitOptions.RemoveEmptyEntries))
+			foreach (var url in f.tbUrls.Text.Split(Global.crlfChar, StringSplitOptions.RemoveEmptyEntries))
 			{
 				// Links to the .com domain are rewritten to .org before reSeriesId is matched.
 				var	u = url.Trim().Replace(".com/", ".org/");

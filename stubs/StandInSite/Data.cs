@@ -31,13 +31,13 @@ public class Data
             foreach (var c in s.Chapters)
             {
                 c.Series = s;
-                c.Hash = Hex(c.Id);
+                c.Hash = Md5Hex(c.Id);
             }
         }
         return data;
     }
 
-    public static string Hex(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
+    public static string Md5Hex(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
 }
 
 public class User
@@ -93,7 +93,7 @@ public class Chap
     public Series Series = null!;
     public string Hash = "";
 
-    public string File(int page) => $"{page}-{Data.Hex(Id + "/" + page)[..8]}.png";
+    public string File(int page) => $"{page}-{Data.Md5Hex(Id + "/" + page)[..8]}.png";
 }
 
 public class UpdatePage
