@@ -128,7 +128,7 @@ namespace PoliteMangadexDL.Forms
             // highlighted.
             dgvF1.DefaultCellStyle.SelectionForeColor = dgvF1.DefaultCellStyle.ForeColor;
             dgvF1.DefaultCellStyle.SelectionBackColor = dgvF1.DefaultCellStyle.BackColor;
-            // The auto-size modes returned here must be passed back to ResumeDgvUpdates once the rows are
+            // The auto-size modes returned here are passed back to ResumeDgvUpdates once the rows are
             // rebuilt.
             var autoSizeModes = Global.PauseDgvUpdates(dgvF1);
             dgvF1.Rows.Clear();
